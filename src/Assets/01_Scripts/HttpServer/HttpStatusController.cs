@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class HttpStatusController : HttpBaseController
+{
+    public override void ProcessRequest(System.Net.HttpListenerContext context)
+    {
+        HttpServerHelper.ResponseString(context, "Ready");
+    }
+}

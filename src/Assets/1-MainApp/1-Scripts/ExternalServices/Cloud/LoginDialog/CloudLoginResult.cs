@@ -1,0 +1,12 @@
+namespace BreakFast.Cloud
+{
+    public class CloudLoginResult
+    {
+        public bool IsSucceeded { get; private set; }
+
+        public CloudLoginResult(bool isSucceeded)
+        {
+            IsSucceeded = isSucceeded;
+        }
+    }
+}

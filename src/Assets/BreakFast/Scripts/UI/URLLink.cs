@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class URLLink : MonoBehaviour
+{
+	public string URLString = "";
+
+	public void OpenURL()
+	{
+		Application.OpenURL(URLString);
+	}
+}

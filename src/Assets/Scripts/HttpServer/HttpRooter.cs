@@ -1,0 +1,9 @@
+using UnityEngine;
+
+[System.Serializable]
+public class HttpRooter
+{
+    public string Neme;
+    public ReqestMethodType ReqestMethod;
+    public string Path;
+}

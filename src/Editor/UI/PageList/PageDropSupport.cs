@@ -1,0 +1,8 @@
+using UIWidgets;
+
+using UnityEngine;
+
+[RequireComponent(typeof(PageView))]
+public class PageDropSupport : ListViewCustomDropSupport<PageView, PageCompornent, PageItem>
+{
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SqliteException : System.Exception
+{
+    public SqliteException(string message)
+        : base(message)
+    {
+    }
+}
