@@ -1,0 +1,210 @@
+// Stand-in for UnityEngine.Rect: an axis-aligned rectangle (x, y, width, height) with Unity's Contains and Overlaps rules.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Rect : IEquatable<Rect>
+    {
+        [SerializeField] float m_XMin;
+        [SerializeField] float m_YMin;
+        [SerializeField] float m_Width;
+        [SerializeField] float m_Height;
+
+        public Rect(float x, float y, float width, float height)
+        {
+            m_XMin = x;
+            m_YMin = y;
+            m_Width = width;
+            m_Height = height;
+        }
+
+        public Rect(Vector2 position, Vector2 size)
+        {
+            m_XMin = position.x;
+            m_YMin = position.y;
+            m_Width = size.x;
+            m_Height = size.y;
+        }
+
+        public Rect(Rect source)
+        {
+            m_XMin = source.m_XMin;
+            m_YMin = source.m_YMin;
+            m_Width = source.m_Width;
+            m_Height = source.m_Height;
+        }
+
+        public static Rect zero => new Rect(0f, 0f, 0f, 0f);
+
+        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
+
+        public float x
+        {
+            get => m_XMin;
+            set => m_XMin = value;
+        }
+
+        public float y
+        {
+            get => m_YMin;
+            set => m_YMin = value;
+        }
+
+        public float width
+        {
+            get => m_Width;
+            set => m_Width = value;
+        }
+
+        public float height
+        {
+            get => m_Height;
+            set => m_Height = value;
+        }
+
+        public Vector2 position
+        {
+            get => new Vector2(m_XMin, m_YMin);
+            set
+            {
+                m_XMin = value.x;
+                m_YMin = value.y;
+            }
+        }
+
+        public Vector2 size
+        {
+            get => new Vector2(m_Width, m_Height);
+            set
+            {
+                m_Width = value.x;
+                m_Height = value.y;
+            }
+        }
+
+        public Vector2 center
+        {
+            get => new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f);
+            set
+            {
+                m_XMin = value.x - m_Width / 2f;
+                m_YMin = value.y - m_Height / 2f;
+            }
+        }
+
+        public Vector2 min
+        {
+            get => new Vector2(xMin, yMin);
+            set
+            {
+                xMin = value.x;
+                yMin = value.y;
+            }
+        }
+
+        public Vector2 max
+        {
+            get => new Vector2(xMax, yMax);
+            set
+            {
+                xMax = value.x;
+                yMax = value.y;
+            }
+        }
+
+        // Setting a min edge keeps the opposite edge where it is.
+        public float xMin
+        {
+            get => m_XMin;
+            set
+            {
+                float oldXMax = xMax;
+                m_XMin = value;
+                m_Width = oldXMax - m_XMin;
+            }
+        }
+
+        public float yMin
+        {
+            get => m_YMin;
+            set
+            {
+                float oldYMax = yMax;
+                m_YMin = value;
+                m_Height = oldYMax - m_YMin;
+            }
+        }
+
+        public float xMax
+        {
+            get => m_Width + m_XMin;
+            set => m_Width = value - m_XMin;
+        }
+
+        public float yMax
+        {
+            get => m_Height + m_YMin;
+            set => m_Height = value - m_YMin;
+        }
+
+        // The min edges are inside, the max edges outside.
+        public bool Contains(Vector2 point)
+        {
+            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
+        }
+
+        public bool Contains(Vector3 point)
+        {
+            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
+        }
+
+        public bool Overlaps(Rect other)
+        {
+            return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
+        }
+
+        // With allowInverse, rectangles of negative width or height are first turned the right way round.
+        public bool Overlaps(Rect other, bool allowInverse)
+        {
+            Rect self = this;
+            if (allowInverse)
+            {
+                self = OrderMinMax(self);
+                other = OrderMinMax(other);
+            }
+            return self.Overlaps(other);
+        }
+
+        static Rect OrderMinMax(Rect rect)
+        {
+            if (rect.xMin > rect.xMax)
+            {
+                float temp = rect.xMin;
+                rect.xMin = rect.xMax;
+                rect.xMax = temp;
+            }
+            if (rect.yMin > rect.yMax)
+            {
+                float temp = rect.yMin;
+                rect.yMin = rect.yMax;
+                rect.yMax = temp;
+            }
+            return rect;
+        }
+
+        public static bool operator ==(Rect lhs, Rect rhs) => lhs.x == rhs.x && lhs.y == rhs.y && lhs.width == rhs.width && lhs.height == rhs.height;
+        public static bool operator !=(Rect lhs, Rect rhs) => !(lhs == rhs);
+
+        public bool Equals(Rect other) => this == other;
+        public override bool Equals(object other) => other is Rect r && Equals(r);
+        public override int GetHashCode() => x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1);
+
+        public override string ToString()
+        {
+            var inv = CultureInfo.InvariantCulture;
+            return "(x:" + x.ToString("F2", inv) + ", y:" + y.ToString("F2", inv) + ", width:" + width.ToString("F2", inv) + ", height:" + height.ToString("F2", inv) + ")";
+        }
+    }
+}
