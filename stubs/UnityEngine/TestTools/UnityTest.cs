@@ -19,10 +19,10 @@ namespace UnityEngine.TestTools
 
         TestMethod ISimpleTestBuilder.BuildFrom(IMethodInfo method, Test suite)
         {
-            var parameters = new TestCaseParameters { ExpectedResult = new object(), HasExpectedResult = true };
-            var test = m_Builder.BuildTestMethod(method, suite, parameters);
-            test.parms.HasExpectedResult = false;
-            return test;
+            // An expected result lets the builder accept the IEnumerator return; Wrap replaces the command
+            // that would compare it.
+            var parameters = new TestCaseParameters { ExpectedResult = new object() };
+            return m_Builder.BuildTestMethod(method, suite, parameters);
         }
 
         public TestCommand Wrap(TestCommand command) => new EnumeratorCommand(command.Test);
