@@ -394,7 +394,7 @@ namespace BreakFast
 
         public static ElementImage LoadAsStandardImageFromBytes(byte[] bytes)
         {
-            if (IO.File.GetImageFormat(bytes) == FileFormatType.Unknown)
+            if (IO.File.GetImageFormat(bytes) == IO.File.ImageFormat.Unknown)
                 throw new System.Exception("This byte array is not supported format.");
 
             var image = new ElementImage(new ContentType

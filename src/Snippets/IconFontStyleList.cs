@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using BreakFast;
-using BreakFast.IconFont;
 using FontStyle = BreakFast.IconFont.FontStyle;
 
 public class IconFontStyleList : DropdownList<FontStyle>

@@ -20,7 +20,19 @@ namespace UnityEngine
 
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
 
-        public float scaleFactor { get; set; } = 1f;
+        float m_ScaleFactor = 1f;
+
+        // A root canvas is scaled by its scale factor, so that its world space stays screen pixels.
+        public float scaleFactor
+        {
+            get => m_ScaleFactor;
+            set
+            {
+                m_ScaleFactor = value;
+                if (transform != null && transform.parent == null && renderMode != RenderMode.WorldSpace)
+                    transform.localScale = new Vector3(value, value, value);
+            }
+        }
 
         public float referencePixelsPerUnit { get; set; } = 100f;
 

@@ -35,7 +35,7 @@ namespace UnityEngine
         public static string Root => Path.Combine(Application.dataPath, "Resources");
 
         // Types whose missing assets are blank placeholders rather than null (art the build cannot have).
-        internal static readonly List<Type> PlaceholderTypes = new List<Type> { typeof(Sprite), typeof(Texture), typeof(Material), typeof(Shader), typeof(Font) };
+        internal static readonly List<Type> PlaceholderTypes = new List<Type> { typeof(Sprite), typeof(Texture), typeof(Material), typeof(Shader), typeof(Font), typeof(TMPro.TMP_FontAsset) };
 
         public static Object Load(string path) => Load(path, typeof(Object));
 

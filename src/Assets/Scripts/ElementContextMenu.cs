@@ -1,5 +1,4 @@
 using BreakFast;
-using BreakFast.Extension;
 using BreakFast.IO;
 using Cysharp.Threading.Tasks;
 using Paroxe.PdfRenderer;

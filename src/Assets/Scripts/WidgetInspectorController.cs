@@ -131,7 +131,7 @@ public class WidgetInspectorController : IElementInspector
 
         this.TitleContainerRef.gameObject.SetActive(firstElement.Content.Type != WidgetType.Pictogram);
         var captionSection = firstElement.Content.Type == WidgetType.Pictogram
-            ? LanguageEnum.SectionType.PictogramCaptionWidgetInspector
+            ? LanguageEnum.SectionType.PictogramWidgetInspector
             : LanguageEnum.SectionType.WidgetInspector;
         if (captionSection != this.CaptionLabelTextHelper.Section)
         {

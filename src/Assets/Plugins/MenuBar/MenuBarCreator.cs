@@ -1,7 +1,5 @@
 using BreakFast;
 using BreakFast.Cloud;
-using BreakFast.Controller;
-using BreakFast.Widget;
 using Cysharp.Threading.Tasks;
 using System;
 using System.Collections.Generic;

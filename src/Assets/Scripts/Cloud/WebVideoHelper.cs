@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 
-using Aldavia.Utility;
-
 using Cysharp.Threading.Tasks;
 
 using UnityEngine;

@@ -188,7 +188,7 @@ public class VideoInspector : ImageInspectorBase
         {
             ElementImage newElement = await File.LoadVideoAsync(
                 filePath: filePath,
-                cancellationToken: this.GetCancellationTokenOnDestroy());
+                token: this.GetCancellationTokenOnDestroy());
 
             var modifies = ImageInspectorController.Apply(elements, (content) =>
             {

@@ -50,7 +50,7 @@ namespace BreakFast
         {
             if (string.IsNullOrEmpty(path) || string.IsNullOrWhiteSpace(path)) return path;
             var normalized = path.Replace("\\", "/");
-            if (normalized.StartsWith(GetCurrentDrivePath())) {
+            if (normalized.StartsWith(GetCurrentDrivePath()) && GetCurrentDriveName().Length > 0) {
                 return normalized.Replace(GetCurrentDriveName(), "");
             }
             return normalized;

@@ -23,7 +23,8 @@ namespace BreakFast.IO
         {
             None,
             PNG,
-            JPG
+            JPG,
+            Unknown = None
         }
 
         public static readonly string[] ImageExts
@@ -194,7 +195,7 @@ namespace BreakFast.IO
                 Notebook notebook = document.Notebooks[n];
                 for (int p = 0; p < notebook.Content.pages.Count; p++)
                 {
-                    List<Element> elements = notebook.Content.pages[p].Content.EditorContextRef.CurrentPresentation.Elements;
+                    IList<Element> elements = notebook.Content.pages[p].Content.EditorContextRef.CurrentPresentation.Elements;
                     foreach (Element element in elements)
                     {
                         if (FilterRequiredUpdate(element))
@@ -404,6 +405,23 @@ namespace BreakFast.IO
             return format;
         }
 
+        // data が header で始まるか (data が短ければ false)
+        private static bool IsArrayMatched(byte[] data, byte[] header)
+        {
+            if (data == null || data.Length < header.Length)
+            {
+                return false;
+            }
+            for (int i = 0; i < header.Length; i++)
+            {
+                if (data[i] != header[i])
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
         public static string GetImageMimeType(byte[] data)
         {
             switch (GetImageFormat(data))
@@ -509,7 +527,7 @@ namespace BreakFast.IO
             // ロード自体の進捗はPDFImportDialog側に表示
             PDFDocument pdfDocument = new PDFDocument(filePath);
             PDFDialogManager.Mode stashMode = (pdfDocument.GetPageCount() <= 1)
-                ? PDFDialogManager.Mode.Single
+                ? PDFDialogManager.Mode.Resolution
                 : mode;
             PDFImportSettings pdfImportSettings = await AppDialog.ShowPDFImportDialogAsync(pdfDocument, stashMode, token);
             int[] selectedPageIndexes = pdfImportSettings.Pages;

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using BreakFast.IO.File;
+using static BreakFast.IO.File;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,5 @@
 using UnityEngine.Networking;
-using BreakFast.IO.File;
+using static BreakFast.IO.File;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using BreakFast.IO.File;
+using static BreakFast.IO.File;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -44,7 +44,7 @@ namespace BreakFast
                 if (_currentItemType == ItemType.FileOpen)
                 {
                     Toggle.isOn = false;
-                    FileBrowser.OpenFilePanel(_openFileTitle, null, File.ImageExts, null, (bool canceled, string filePath) =>
+                    FileBrowser.OpenFilePanel(_openFileTitle, null, IO.File.ImageExts, null, (bool canceled, string filePath) =>
                     {
                         if (!canceled)
                         {
@@ -132,7 +132,7 @@ namespace BreakFast
                 }
                 else
                 {
-                    using(DisposableTexture2D disposableTexture2D = BreakFast.IO.File.File.LoadImage(media.ImageByte))
+                    using(DisposableTexture2D disposableTexture2D = BreakFast.IO.File.LoadImage(media.ImageByte))
                     {
                         Sprite sprite = disposableTexture2D.ToSpriteDownsized(256);
                         Image.sprite = sprite;

@@ -7,10 +7,8 @@ using System.Linq;
 using System.Threading;
 using BreakFast;
 using BreakFast.IO;
-using BreakFast.Network;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
-using NativeNukeNS;
 using TMPro;
 using UIWidgets;
 using UnityEngine;
@@ -2842,7 +2840,7 @@ public class BreakFastEditor : MonoBehaviour
         var nextColor = theElement.ElementColor.NextColorWithoutNone();
         var newElement = theElement.SetElementColor(nextColor);
 
-        _context.Edit(atIndex, newElement, saveContext: true);
+        _context.Edit(atIndex, newElement, focus: true);
         _context.Components[atIndex].ElementRef = newElement;
     }
 

@@ -32,14 +32,14 @@ public class FontStyleDropdownList : DropdownList<ElementFontType>
     }
     
 
-    protected override DropdownItem instantiateItem((string Label, ElementFontType item) item)
+    protected override DropdownItem instantiateItem((string text, ElementFontType type) item)
     {
         var instance = base.instantiateItem(item);
 
         // change font asset. to represent each item that view with own font itself.
         foreach (var texter in instance.GetComponentsInChildren<TMPro.TextMeshProUGUI>())
         {
-            texter.font = BreakFast.Theme.GetTheme(ThemeType).GetFont(item.item).Asset;
+            texter.font = BreakFast.Theme.GetTheme(ThemeType).GetFont(item.type).Asset;
             texter.UpdateFontAsset();
         }
 

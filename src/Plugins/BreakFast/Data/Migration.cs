@@ -1,4 +1,3 @@
-using BreakFast.Utility;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,7 +30,7 @@ namespace BreakFast.IO
 		/////////////////////////////////////////////////////////////////
 		public Migration(string documentPath)
 		{
-			if (!File.Exists(documentPath))
+			if (!System.IO.File.Exists(documentPath))
 			{
 				throw new Exception("[Migration] " + documentPath + " does not exist.");
 			}

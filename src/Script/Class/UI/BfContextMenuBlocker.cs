@@ -3,7 +3,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 using BreakFast;
-using BreakFast.Pools;
 
 public class BfContextMenuBlocker : MonoBehaviour
 {

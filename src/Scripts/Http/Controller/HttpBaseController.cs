@@ -9,8 +9,8 @@ public abstract class HttpBaseController
     protected SynchronizationContext MainThread;
 
 
-    public abstract void ProcessRequest(HttpListenerContext context);
-    public abstract UniTaskVoid ProcessRequestAsync(HttpListenerContext context);
+    public virtual void ProcessRequest(HttpListenerContext context) => ProcessRequestAsync(context).Forget();
+    public virtual UniTaskVoid ProcessRequestAsync(HttpListenerContext context) { ProcessRequest(context); return default; }
 
 
     public void Initialize(MainController mainController, SynchronizationContext mainThread)

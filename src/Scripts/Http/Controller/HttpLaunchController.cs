@@ -44,6 +44,7 @@ public class HttpLaunchController : HttpBaseController
 
     public override Cysharp.Threading.Tasks.UniTaskVoid ProcessRequestAsync(HttpListenerContext context)
     {
+        ProcessRequest(context);
         return default;
     }
 }

@@ -48,9 +48,9 @@ namespace BreakFast
             menuStack.Pop();
         }
 
-        public BfContextMenuItem AddItem(string label, string shortCutLabel, Action onClick, bool isEnable, Sprite iconSprite = null)
+        public BfContextMenuItem AddItem(string caption, string shortcut, Action onClick, bool interactable = true, Sprite iconSprite = null)
         {
-            return menuStack.Peek().AddItem(label, shortCutLabel, onClick, isEnable, iconSprite);
+            return menuStack.Peek().AddItem(caption, shortcut, onClick, interactable, iconSprite);
         }
 
         public BfContextMenuItem AddItem(BfContextMenuItem item)

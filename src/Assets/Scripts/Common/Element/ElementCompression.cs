@@ -112,7 +112,7 @@ namespace BreakFast
 
         public static byte[] CompressImage(byte[] imageBytes, int maxResolution)
         {
-            if(File.GetImageFormat(imageBytes) == ImageFormatType.Unknown)
+            if(File.GetImageFormat(imageBytes) == File.ImageFormat.Unknown)
             {
                 return imageBytes;
             }

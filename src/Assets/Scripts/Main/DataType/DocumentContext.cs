@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using BreakFast;
-using BreakFast.Data;
 using UIWidgets;
 using UnityEngine;
 

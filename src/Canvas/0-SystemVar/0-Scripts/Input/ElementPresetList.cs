@@ -99,11 +99,11 @@ public class ElementPresetList : MonoBehaviour
 		{
 			//挿入処理
 			var element = elementPreset.Elements.First();
-			editor.AddNewElement(element, true, setFocus:true);
+			editor.AddNewElement(element, true);
 		}
 		else if(elementPreset.Elements.Count() > 1 )
 		{
-			editor.AddNewElements(elementPreset.Elements.ToReadOnly(), setFocus:true);
+			editor.AddNewElements(elementPreset.Elements.ToReadOnly(), select:true);
 		}
 	}
 

@@ -136,7 +136,7 @@ public class ElementSeparatorCompornent
 	private void insertNewElement(BreakFastEditor editorRef, Element element, int index)
 	{		
 		var list = new List<Element>() { element, new ElementSeparator() };
-		editorRef.InsertNewElements(list, index, setFocus:true);
+		editorRef.InsertNewElements(list, index, select:true);
 	}
 
 	private void paste(MainController mcRef, BreakFastEditor editorRef, int index)
@@ -154,7 +154,7 @@ public class ElementSeparatorCompornent
 					new ElementText(content),
 					new ElementSeparator(),
 				}; 
-				editorRef.InsertNewElements(newElements, index, setFocus:true);
+				editorRef.InsertNewElements(newElements, index, select:true);
 				index += newElements.Count;
 			}
 		}
@@ -167,7 +167,7 @@ public class ElementSeparatorCompornent
 				var newElements = new List<Element>() {
 					elem
 				}; 
-				editorRef.InsertNewElements(newElements, index, setFocus:true);
+				editorRef.InsertNewElements(newElements, index, select:true);
 			}
 		}
 		else
@@ -178,11 +178,11 @@ public class ElementSeparatorCompornent
 			{
 				if(mcRef.FilePath == d.DocumentFilePath)
 				{
-					editorRef.InsertNewElements(d.Clone(), index, setFocus:true);
+					editorRef.InsertNewElements(d.Clone(), index, select:true);
 				}
 				else
 				{
-					editorRef.InsertNewElements(d.Export(), index, setFocus:true);
+					editorRef.InsertNewElements(d.Export(), index, select:true);
 				}
 			}
 		}

@@ -3,11 +3,6 @@ using System.Linq;
 using BreakFast;
 using UIWidgets;
 using UnityEngine;
-using V4.BaseObjectSystem;
-using V4.CameraSystem;
-using V4.Json;
-using V4.ObjectSystem;
-using V4.SubobjectSystem;
 
 public class ColorHexInputField : StrictInputField<string>
 {

@@ -2,12 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using BreakFast;
-using BreakFast.Pools;
 using UIWidgets;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Algorithm = ConveyorSystem.Algorithm;
 using Debug = UnityEngine.Debug;
 
 public class CameraDropdownList : DropdownList<string>

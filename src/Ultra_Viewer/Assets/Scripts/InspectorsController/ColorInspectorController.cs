@@ -464,7 +464,7 @@ public class ColorInspectorController : IElementInspector
     {
         fileSizeText.text = LanguageHelper.GetFileSizeString(fileLength);
         
-        var account = await Cloud.CloudProfile.GetCachedAccountInfoAsync();
+        var account = await BreakFast.Cloud.CloudProfile.GetCachedAccountInfoAsync();
         if (account == null)
         {
             fileSizeWarnTransform.gameObject.SetActive(false);

@@ -12,7 +12,6 @@ using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 
 using BreakFast;
-using BreakFast.Behaviors.InputControllers;
 
 public class PictogramWidgetInspector : WidgetInspectorBase
 {

@@ -2,7 +2,7 @@ using System;
 using Cysharp.Threading.Tasks;
 using Firebase;
 using Firebase.Auth;
-using LanguageEnum;
+using static BreakFast.LanguageEnum;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

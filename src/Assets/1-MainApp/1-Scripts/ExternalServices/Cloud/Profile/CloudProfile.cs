@@ -43,7 +43,7 @@ namespace BreakFast.Cloud
         /// </summary>
         /// <param name="token"></param>
         /// <returns></returns>
-        public static async UniTask<Account> GetCachedAccountInfoAsync(CancellationToken token)
+        public static async UniTask<Account> GetCachedAccountInfoAsync(CancellationToken token = default)
         {
             if (!CloudAuth.IsUserAuthenticated)
             {

@@ -1,7 +1,5 @@
 using System;
-using Breakfast.BFCloud;
 using BreakFast.Cloud;
-using BreakFast.Util.Themis;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

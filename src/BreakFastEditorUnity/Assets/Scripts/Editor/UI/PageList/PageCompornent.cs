@@ -185,7 +185,7 @@ public class PageCompornent : ListViewItem, IViewData<PageItem>, IBfContextMenu
     {
         if (_item != null)
         {
-            ErrorImageRef?.gameObject.SetActive(_item.PageRef.Error != NotebookEmbedData.FormatError.NONE);
+            ErrorImageRef?.gameObject.SetActive(_item.PageRef.Error != DocumentErrorType.None);
         }
     }
 

@@ -1,0 +1,8 @@
+/// <summary>
+/// HttpRooter の HTTP メソッド (HttpListenerRequest.HttpMethod と同じ綴り)
+/// </summary>
+public enum ReqestMethodType
+{
+    GET,
+    POST,
+}

@@ -1,0 +1,14 @@
+namespace BreakFast
+{
+	/// <summary>
+	/// どの領域にフォーカスがあるか (MainController.ClassifyFocusArea)
+	/// </summary>
+	public enum MacroFocusState
+	{
+		None,
+		Notebook,
+		Page,
+		Editor,
+		Inspector,
+	}
+}

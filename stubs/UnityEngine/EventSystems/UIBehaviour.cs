@@ -1,0 +1,67 @@
+// Stand-in for UnityEngine.EventSystems.UIBehaviour: the base of the UI components, with the engine
+// messages as protected virtual methods so that subclasses override them.
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected UIBehaviour()
+        {
+        }
+
+        protected virtual void Awake()
+        {
+        }
+
+        protected virtual void OnEnable()
+        {
+        }
+
+        protected virtual void Start()
+        {
+        }
+
+        protected virtual void OnDisable()
+        {
+        }
+
+        protected virtual void OnDestroy()
+        {
+        }
+
+        public virtual bool IsActive() => isActiveAndEnabled;
+
+        protected virtual void OnValidate()
+        {
+        }
+
+        protected virtual void Reset()
+        {
+        }
+
+        protected virtual void OnRectTransformDimensionsChange()
+        {
+        }
+
+        protected virtual void OnBeforeTransformParentChanged()
+        {
+        }
+
+        protected virtual void OnTransformParentChanged()
+        {
+        }
+
+        protected virtual void OnDidApplyAnimationProperties()
+        {
+        }
+
+        protected virtual void OnCanvasGroupChanged()
+        {
+        }
+
+        protected virtual void OnCanvasHierarchyChanged()
+        {
+        }
+
+        public bool IsDestroyed() => this == null;
+    }
+}
