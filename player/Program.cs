@@ -24,8 +24,7 @@ namespace BreakFast.Player
                 Interrupt();
             });
 
-            EngineLoop.Boot(typeof(Program).Assembly);
-            EngineLoop.LoadScene(() => { });
+            BreakFastScene.Start();
             EngineLoop.RunUntilQuit();
             return 0;
         }

@@ -1,7 +1,11 @@
-// Boots the engine stand-in once for the whole test run, as the Unity test runner does before play mode
-// tests: a data folder of the run's own, and the [RuntimeInitializeOnLoadMethod] methods run.
+// Starts the program once for the whole test run, as the Unity test runner does before play mode tests:
+// a data folder and free ports of the run's own, the [RuntimeInitializeOnLoadMethod] methods, and the
+// scene the player builds. Tests drive its frames.
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using BreakFast.Player;
 using NUnit.Framework;
 using UnityEngine;
 
@@ -10,15 +14,27 @@ public class EngineSetUp
 {
     public static string DataDir { get; private set; }
 
+    static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
     [OneTimeSetUp]
-    public void Boot()
+    public void Start()
     {
         DataDir = Path.Combine(Path.GetTempPath(), "breakfast-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(DataDir);
         Environment.SetEnvironmentVariable(Application.DataDirVariable, DataDir);
         PlayerPrefs.Reload();
+        PlayerPrefs.SetInt(HttpServer.kHttpServerPort, FreePort());
+        PlayerPrefs.SetInt(HttpServer.kWebSocketServerPort, FreePort());
         EngineLoop.RealTimePacing = false;
-        EngineLoop.Boot(typeof(MainController).Assembly);
+        BreakFastScene.Start();
+        EngineLoop.RunFrames(3);
     }
 
     [OneTimeTearDown]

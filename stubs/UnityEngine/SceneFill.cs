@@ -15,6 +15,12 @@ namespace UnityEngine
     {
         static readonly List<Component> s_Singles = new List<Component>();
         static readonly Dictionary<Type, Type> s_Concrete = new Dictionary<Type, Type>();
+        static readonly List<(Type owner, string field, Func<object> value)> s_Presets = new List<(Type, string, Func<object>)>();
+
+        static readonly Dictionary<Type, Type[]> s_Companions = new Dictionary<Type, Type[]>();
+
+        // Where the parts of an owner that is not under a canvas go (the scene keeps its UI under one).
+        public static Transform UiRoot { get; set; }
         static readonly Assembly s_EngineAssembly = typeof(SceneFill).Assembly;
 
         // Registers the one scene instance of its type: scene fields of that type point at it.
@@ -23,7 +29,19 @@ namespace UnityEngine
         // The type a field of an abstract type gets (Graphic -> Image, ...).
         public static void UseConcrete(Type abstractType, Type concreteType) => s_Concrete[abstractType] = concreteType;
 
-        public static void Reset() => s_Singles.Clear();
+        // The components the scene's objects of that component always carry beside it (a Button its Image).
+        public static void Companion(Type component, params Type[] companions) => s_Companions[component] = companions;
+
+        // The value the scene holds in this field of every component of the type (a prefab, an asset).
+        public static void Preset(Type owner, string field, Func<object> value) => s_Presets.Add((owner, field, value));
+
+        public static void Reset()
+        {
+            s_Singles.Clear();
+            s_Presets.Clear();
+            s_Companions.Clear();
+            UiRoot = null;
+        }
 
         // Fills the empty serialized fields of the project's components under root, and of the objects
         // made for them in turn.
@@ -52,6 +70,12 @@ namespace UnityEngine
             var value = field.GetValue(target);
             var type = field.FieldType;
             if (value is Object existing && existing != null) return;
+            var preset = s_Presets.FirstOrDefault(p => p.field == field.Name && IsOwner(p.owner, target.GetType()));
+            if (preset.value != null && (value == null || value is Object || type.IsValueType && value.Equals(Activator.CreateInstance(type))))
+            {
+                field.SetValue(target, preset.value());
+                return;
+            }
             if (value != null && !(value is Object))
             {
                 if (depth < 5 && !type.IsPrimitive && !type.IsEnum && !(value is string) && !(value is IList) && SerializedFields.IsSerializableType(type) && !type.IsValueType)
@@ -61,6 +85,15 @@ namespace UnityEngine
             var blank = Blank(type, field.Name, owner, chain, depth);
             if (blank != null)
                 field.SetValue(target, blank);
+        }
+
+        static bool IsOwner(Type owner, Type type)
+        {
+            for (var t = type; t != null; t = t.BaseType)
+            {
+                if (t == owner || t.IsGenericType && t.GetGenericTypeDefinition() == owner) return true;
+            }
+            return false;
         }
 
         static void FillNested(object value, Component owner, List<Type> chain, int depth)
@@ -94,6 +127,14 @@ namespace UnityEngine
                 if (concrete == null || chain.Contains(concrete)) return null;
                 var child = NewChild(owner, fieldName);
                 if (concrete == typeof(Transform) || concrete == typeof(RectTransform)) return child;
+                foreach (var pair in s_Companions.Where(c => c.Key.IsAssignableFrom(concrete)))
+                {
+                    foreach (var companion in pair.Value)
+                    {
+                        if (child.gameObject.GetComponent(companion) == null)
+                            child.gameObject.AddComponent(companion);
+                    }
+                }
                 var component = child.gameObject.GetComponent(concrete) ?? child.gameObject.AddComponent(concrete);
                 Fill(component, chain);
                 return component;
@@ -124,9 +165,12 @@ namespace UnityEngine
         static Transform NewChild(Component owner, string fieldName)
         {
             var name = fieldName.TrimStart('_', 'm').Length > 0 ? fieldName : "Blank";
-            var go = owner.transform is RectTransform ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+            var go = new GameObject(name, typeof(RectTransform));
+            var parent = owner.transform;
+            if (UiRoot != null && owner.GetComponentInParent<Canvas>(true) == null)
+                parent = UiRoot;
             if (owner.gameObject.InScene)
-                go.transform.SetParent(owner.transform, false);
+                go.transform.SetParent(parent, false);
             else
                 go.transform.SetParentInternal(owner.transform);
             return go.transform;
