@@ -346,7 +346,7 @@ namespace UnityEngine
 
         static void RunOnGUI()
         {
-            var withOnGUI = s_Behaviours.Where(b => b.IsAlive && s_States.TryGetValue(b, out var s) && s.Enabled && FindMethod(b.GetType(), "OnGUI") != null).ToArray();
+            var withOnGUI = s_Behaviours.Where(b => b.IsAlive && s_States.TryGetValue(b, out var s) && s.Enabled && s.Started && FindMethod(b.GetType(), "OnGUI") != null).ToArray();
             RunOnGUIPhase(withOnGUI);
         }
 
@@ -529,6 +529,8 @@ namespace UnityEngine
             if (b is MonoBehaviour mb)
                 InvokeMessage(mb, "OnDisable", null);
         }
+
+        internal static void DisableForDestroy(Behaviour b) => Disable(b);
 
         internal static void OnBehaviourEnabledChanged(Behaviour b, bool value)
         {

@@ -316,6 +316,12 @@ namespace UnityEngine
         internal override void DestroyNow()
         {
             if (!IsAlive) return;
+            // As Unity: the whole hierarchy is disabled (OnDisable) before any OnDestroy.
+            if (activeInHierarchy)
+            {
+                foreach (var c in GetComponentsInChildren<Behaviour>(true))
+                    EngineLoop.DisableForDestroy(c);
+            }
             foreach (var child in m_Transform.Children.ToArray())
                 child.gameObject.DestroyNow();
             bool wasActive = activeInHierarchy;

@@ -22,6 +22,22 @@ namespace UnityEngine.Events
     {
         [SerializeField] internal Object m_Target;
         [SerializeField] internal string m_MethodName;
+        // A fixed argument set in the prefab (Unity's argument cache): the method takes it instead of the
+        // event's arguments. m_Mode: 0 = none, 1 = int, 2 = float, 3 = string, 4 = bool.
+        [SerializeField] internal int m_Mode;
+        [SerializeField] internal int m_IntArgument;
+        [SerializeField] internal float m_FloatArgument;
+        [SerializeField] internal string m_StringArgument;
+        [SerializeField] internal bool m_BoolArgument;
+
+        internal object Argument => m_Mode switch
+        {
+            1 => m_IntArgument,
+            2 => m_FloatArgument,
+            3 => m_StringArgument,
+            4 => m_BoolArgument,
+            _ => null
+        };
     }
 
     [Serializable]
@@ -35,6 +51,20 @@ namespace UnityEngine.Events
             m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = methodName });
         }
 
+        // Stand-in only: a listener with a fixed argument (int, float, string or bool).
+        internal void AddPersistentListener(Object target, string methodName, object argument)
+        {
+            var call = new PersistentCall { m_Target = target, m_MethodName = methodName };
+            switch (argument)
+            {
+                case int i: call.m_Mode = 1; call.m_IntArgument = i; break;
+                case float f: call.m_Mode = 2; call.m_FloatArgument = f; break;
+                case string s: call.m_Mode = 3; call.m_StringArgument = s; break;
+                case bool b: call.m_Mode = 4; call.m_BoolArgument = b; break;
+            }
+            m_PersistentCalls.Add(call);
+        }
+
         public abstract void RemoveAllListeners();
 
         // Calls each persistent listener: the method by name on its target, with the event's arguments
@@ -44,14 +74,15 @@ namespace UnityEngine.Events
             foreach (var call in m_PersistentCalls.ToArray())
             {
                 if (call.m_Target == null || string.IsNullOrEmpty(call.m_MethodName)) continue;
-                var method = FindMethod(call.m_Target.GetType(), call.m_MethodName, args);
+                var fixedArgs = call.m_Mode != 0 ? new[] { call.Argument } : null;
+                var method = FindMethod(call.m_Target.GetType(), call.m_MethodName, fixedArgs ?? args);
                 if (method == null)
                 {
                     Debug.LogWarning($"UnityEvent: no method {call.m_MethodName} on {call.m_Target}");
                     continue;
                 }
                 var parameters = method.GetParameters();
-                object[] pass = parameters.Length == 0 ? null : args;
+                object[] pass = parameters.Length == 0 ? null : fixedArgs ?? args;
                 try
                 {
                     method.Invoke(call.m_Target, pass);
