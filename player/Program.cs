@@ -25,6 +25,8 @@ namespace BreakFast.Player
             });
 
             BreakFastScene.Start();
+            // The cloud functions' local replacement, when its setting names an address (README).
+            using var cloudFunctions = CloudFunctions.CloudFunctionsServer.StartFromSetting(new Uri(CloudConfig.Urls.Functions).Host);
             EngineLoop.RunUntilQuit();
             return 0;
         }

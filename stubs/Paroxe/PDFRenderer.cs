@@ -24,7 +24,8 @@ namespace Paroxe.PdfRenderer
             byte[] bgra;
             int renderedWidth;
             int renderedHeight;
-            using (IDocReader reader = page.Document.OpenReader(new PageDimensions(width, height)))
+            // Docnet's viewport is given as (smaller side, larger side), whatever the page's orientation.
+            using (IDocReader reader = page.Document.OpenReader(new PageDimensions(Math.Min(width, height), Math.Max(width, height))))
             using (IPageReader pageReader = reader.GetPageReader(page.PageIndex))
             {
                 renderedWidth = pageReader.GetPageWidth();

@@ -165,7 +165,9 @@ namespace UnityEngine
         static Transform NewChild(Component owner, string fieldName)
         {
             var name = fieldName.TrimStart('_', 'm').Length > 0 ? fieldName : "Blank";
+            // A blank part takes no room, so it covers nothing of its owner's.
             var go = new GameObject(name, typeof(RectTransform));
+            ((RectTransform)go.transform).sizeDelta = Vector2.zero;
             var parent = owner.transform;
             if (UiRoot != null && owner.GetComponentInParent<Canvas>(true) == null)
                 parent = UiRoot;

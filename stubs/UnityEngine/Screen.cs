@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Screen and Display: a fixed-size window that callers may resize.
+// Stand-in for UnityEngine.Screen and Display: a window of a fixed size (at start the one the last run kept in PlayerPrefs) that callers may resize.
 namespace UnityEngine
 {
     public enum FullScreenMode
@@ -11,9 +11,10 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; private set; } = 1280;
+        // The window opens at the size the last run kept in PlayerPrefs, as the player does.
+        public static int width { get; private set; } = PlayerPrefs.GetInt("Screenmanager Resolution Width", 1280);
 
-        public static int height { get; private set; } = 800;
+        public static int height { get; private set; } = PlayerPrefs.GetInt("Screenmanager Resolution Height", 800);
 
         public static float dpi => 96f;
 

@@ -381,9 +381,11 @@ namespace BreakFast.IO
 
             Debug.Log("[File] Open " + filePath);
 
+#if UNITY_STANDALONE_WIN
             string replacedPath = filePath.Replace("/", "\\");
 
             System.Diagnostics.Process.Start("explorer.exe", "/select,\"" + replacedPath + "\"");
+#endif
         }
 
         public static bool IsImageFilePath(string filePath)

@@ -63,7 +63,7 @@ public class PercentageInputField : StrictInputField<int>
         int preValue = _value;
         try
         {
-            _value = int.Parse(text);
+            _value = int.Parse(trimPercentChar(text));
             _value = clampValue(_value);
         }
         catch (Exception e)

@@ -89,7 +89,7 @@ namespace BreakFast
 
         void Start()
         {
-            canSelect = false;
+            if (!IsShow) canSelect = false;
             LoadingCover.gameObject.SetActive(false);
 
             GridItemPrefab.SetActive(false);

@@ -1116,21 +1116,23 @@ public class BreakFastEditor : MonoBehaviour
                 if (rect.center.y < mousePosition.y)
                 {
                     var firstElement = group.GetElements().First();
-                    var index = _context.CurrentPresentation.Elements.ReferenceIndexOf(firstElement);
+                    var index = _context.Components.FindIndex(c => ReferenceEquals(c.ElementRef, firstElement));
                     if (index < 0)
                     {
                         continue;
                     }
 
+                    _dropAndConnect.ToIndex = index;
                     _dropAndConnect.ToLocation = DropAndConnect.Location.Top;
                     return _dropAndConnect;
                 }
                 else
                 {
                     var lastElement = group.GetElements().Last();
-                    var index = _context.CurrentPresentation.Elements.ReferenceIndexOf(lastElement);
+                    var index = _context.Components.FindIndex(c => ReferenceEquals(c.ElementRef, lastElement));
                     if (index >= 0)
                     {
+                        _dropAndConnect.ToIndex = index;
                         _dropAndConnect.ToLocation = DropAndConnect.Location.Bottom;
                         return _dropAndConnect;
                     }

@@ -14,7 +14,7 @@ public class HttpLicensesController : HttpBaseController
     {
         var path = context.Request.Url.AbsoluteUri.ToLower();
         if(Regex.IsMatch(path, "/licenses/")){
-            HttpServerHelper.ResponseStreamingAssets(context, path);
+            HttpServerHelper.ResponseStreamingAssets(context, path.Replace("/licenses/", "/Licenses/"));
         }
         else
         {

@@ -53,7 +53,7 @@ public class TimerWidgetInspector : WidgetInspectorBase
         
         var timer = firstElement.Content.Timer;
         
-        this.useLimitTimeToggle.isOn = timer.UseLimitTime;
+        this.useLimitTimeToggle.SetIsOnWithoutNotify(timer.UseLimitTime);
         this.minSpinner.Value = timer.Minutes;
         this.secSpinner.Value = timer.Seconds;
         this.disableImage.gameObject.SetActive(!timer.UseLimitTime);

@@ -46,7 +46,7 @@ public class UniverseWidgetInspector : WidgetInspectorBase
         var universe = firstElement.Content.Universe;
 
         this.stringsTextArea.text = universe.Strings;
-        this.fastAnimationToggle.isOn = universe.IsFastAnimation;
+        this.fastAnimationToggle.SetIsOnWithoutNotify(universe.IsFastAnimation);
         this.titleFontSizeToggleManager.Select(universe.TextSize);
         this.flyingStringsFontSizeToggleManager.Select(universe.FlyingStringsSize);
     }

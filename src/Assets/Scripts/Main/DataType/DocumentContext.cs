@@ -510,7 +510,8 @@ public class DocumentContext
         var presentation = new Presentation(new Presentation.ContentType()
         {
             Elements = modifiedElements,
-            Theme = pageContent.EditorContextRef.CurrentPresentation.Theme
+            Theme = pageContent.EditorContextRef.CurrentPresentation.Theme,
+            Numbering = pageContent.EditorContextRef.CurrentPresentation.Content.Numbering
         });
         pageContent.EditorContextRef = new EditorContext(presentation);
 

@@ -99,17 +99,17 @@ public class ElementPresetList : MonoBehaviour
 		{
 			//挿入処理
 			var element = elementPreset.Elements.First();
-			editor.AddNewElement(element, true);
+			editor.AddNewElement(element.Clone(), true);
 		}
 		else if(elementPreset.Elements.Count() > 1 )
 		{
-			editor.AddNewElements(elementPreset.Elements.ToReadOnly(), select:true);
+			editor.AddNewElements(elementPreset.Elements.Select(e => e.Clone()).ToList().AsReadOnly(), select:true);
 		}
 	}
 
 	private void OnDropDragElement(ElementPresetItem item, ElementPreset elementPreset)
 	{
-		var elements = elementPreset.Elements;
+		var elements = elementPreset.Elements.Select(e => e.Clone());
 		this.editor.ResolveDropExternalElements(elements);
 	}
 

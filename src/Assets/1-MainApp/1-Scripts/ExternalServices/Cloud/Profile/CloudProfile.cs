@@ -74,9 +74,9 @@ namespace BreakFast.Cloud
             isUploadable = account.uploaded < account.max_upload;
 
             // ファイルのバイト数チェック
-            if (account.uploaded_bytes + uploadByteLength < account.max_upload_bytes)
+            if (account.uploaded_bytes + uploadByteLength >= account.max_upload_bytes)
             {
-                isUploadable = true;
+                isUploadable = false;
             }
 
             return isUploadable;

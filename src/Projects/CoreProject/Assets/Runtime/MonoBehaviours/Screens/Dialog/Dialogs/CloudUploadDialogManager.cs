@@ -319,7 +319,7 @@ namespace BreakFast.Cloud
                 progressValue = 0;
                 SetProgressValue(progressValue);
 
-                var rawDocumentSize = (toggleCompress.isOn ? compressedJsonFile.Length : rawJsonFile.Length);
+                var rawDocumentSize = (toggleCompress.isOn ? compressedDocumentLength : rawDocumentLength);
 
                 if (!CloudProfile.CheckUploadability(account, rawDocumentSize))
                 {
@@ -335,7 +335,7 @@ namespace BreakFast.Cloud
                     cloudDocumentInfo.FileName,
                     cloudDocumentInfo.NotebookName,
                     textFieldTitle.Text,
-                    textFieldPassword.Text,
+                    togglePassword.isOn ? textFieldPassword.Text : string.Empty,
                     cloudDocumentInfo.CoverImageBytes);
 
                 var uploader = new CloudUploader(uploadDocumentInfo, toggleCompress.isOn ? compressedJson : rawJson);
@@ -382,7 +382,7 @@ namespace BreakFast.Cloud
                 {
                     id = cloudDocumentInfo.Id,
                     title = cloudDocumentInfo.Title,
-                    date = Firebase.Firestore.Timestamp.FromDateTime(cloudDocumentInfo.Date),
+                    date = Firebase.Firestore.Timestamp.FromDateTime(cloudDocumentInfo.GetDateTimeUTC()),
                 });
 
                 progressIcon.sprite = progressIconSuccess;
@@ -694,7 +694,7 @@ namespace BreakFast.Cloud
                 OnTitleChanged(textFieldTitle.Text);
 
                 var doc = documents.Where(d => d.id == cloudDocumentInfo.Id).LastOrDefault();
-                togglePassword.isOn = doc.password;
+                togglePassword.isOn = doc != null && doc.password;
 
                 var record = CloudHistoryManager.GetCachedRecord(page.Content.guid);
                 if (record != null)
