@@ -83,6 +83,7 @@ public class CloudTests
             CloudAuth.SignOut();
         Failure(() => CloudProfile.GetCachedAccountInfoAsync()); // signed out: the account cache is dropped
         CloseAll();
+        Plan(null);
         Environment.SetEnvironmentVariable(Firebase.LocalCloud.FolderVariable, m_OldCloudDir);
         Environment.SetEnvironmentVariable(FirebaseAuth.AccountsVariable, m_OldAccounts);
     }
@@ -123,7 +124,7 @@ public class CloudTests
 
     string Stored(string path) => Path.Combine(m_CloudDir, "storage", FirebaseStorage.DefaultBucket, path);
 
-    void Plan(string entry) => File.WriteAllText(Path.Combine(m_CloudDir, "plans.json"), "{\"" + Uid + "\":" + entry + "}");
+    static void Plan(string entry) => CloudFunctions.CloudFunctionsServer.SetPlan(Uid, entry);
 
     // A page uploaded before, as the uploader stores its document.json.
     static void Uploaded(string id, string title, string password = "", int size = 100, DateTime? date = null)

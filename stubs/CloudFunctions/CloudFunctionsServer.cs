@@ -3,8 +3,6 @@
 // shortlink-create) and the Storage trigger that writes the Firestore profile document of each uploaded
 // page. A local HTTP server (HttpListener) over the local cloud folder of the Firebase stand-in
 // (Firebase.LocalCloud.Root, BREAKFAST_CLOUD_DIR):
-//   plans.json       the plan of each account: {"<uid>": {"plan_id": n}}; an entry may also set max_upload,
-//                    max_upload_bytes, max_upload_file_bytes and teams. Accounts not listed are Free.
 //   shortlinks.json  the short links made: {"<code>": "<long URL>"}
 //   storage/<bucket>/<uid>/<document id>/...   the uploads (the Storage stand-in writes them): the account's
 //                    usage, and document.json's metadata (title, date, password) for the trigger's part
@@ -46,6 +44,21 @@ namespace CloudFunctions
         };
 
         static readonly object s_Lock = new object();
+
+        // The plan of each account is the vendor's billing record: every account is Free here, unless a test
+        // gives it another with SetPlan.
+        static readonly Dictionary<string, JObject> s_Plans = new Dictionary<string, JObject>();
+
+        // Stand-in only, for tests: {"plan_id": n} and optionally max_upload, max_upload_bytes,
+        // max_upload_file_bytes and teams; null gives the account back its Free plan.
+        public static void SetPlan(string uid, string plan)
+        {
+            lock (s_Plans)
+            {
+                if (plan == null) s_Plans.Remove(uid);
+                else s_Plans[uid] = JObject.Parse(plan);
+            }
+        }
 
         readonly HttpListener m_Listener = new HttpListener();
 
@@ -220,7 +233,9 @@ namespace CloudFunctions
 
         static JObject Account(string uid)
         {
-            JObject plan = (ReadJson("plans.json")[uid] as JObject) ?? new JObject();
+            JObject plan;
+            lock (s_Plans)
+                plan = s_Plans.TryGetValue(uid, out var set) ? set : new JObject();
             int planId = Math.Clamp((int?)plan["plan_id"] ?? 0, 0, s_PlanLimits.Length - 1);
             string folder = UserFolder(uid);
             long usedBytes = !Directory.Exists(folder) ? 0 : Directory.GetFiles(folder, "*", SearchOption.AllDirectories)
