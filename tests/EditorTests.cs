@@ -99,7 +99,7 @@ public class EditorTests
     public static void OpenPage(IEnumerable<Element> elements)
     {
         Open(WritePage(elements));
-        Until(() => Views.Count == Elements.Count && Views.All(v => v != null), "the page has no views");
+        Until(() => Elements.Count > 0 && Views.Count == Elements.Count && Views.All(v => v != null), "the page has no views");
         Frames(2);
     }
 

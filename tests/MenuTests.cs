@@ -109,7 +109,7 @@ public class MenuTests
 
         SFB.StandaloneFileBrowser.QueueAnswer(path);
         Run("File", "FileOpen");
-        Until(() => Main.FilePath == path && Views.Count == Elements.Count, "not opened");
+        Until(() => Main.FilePath == path && Elements.Count > 0 && Views.Count == Elements.Count, "not opened");
         Assert.AreEqual("|a|N|", Shape(), "the saved page");
         Run("File", "FileNew");
         Until(() => Main.DocumentController.DocumentComponents.Count() == 2 && Main.FilePath == "", "no new document");
