@@ -5,11 +5,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using BreakFast;
 using UnityEngine;
 using UnityEngine.UI;
 using Spinner = UIWidgets.Spinner;
+using static BreakFast.Player.BreakFastScene;
 
 namespace BreakFast.Player
 {
@@ -149,21 +149,6 @@ namespace BreakFast.Player
             Set(spinner, "plusButton", NewButton(spinner, "Plus"));
             Set(spinner, "minusButton", NewButton(spinner, "Minus"));
             return spinner;
-        }
-
-        // Sets a serialized field (public or private) as the scene file would.
-        static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    f.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
         }
     }
 }
