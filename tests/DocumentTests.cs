@@ -534,7 +534,37 @@ public class DocumentTests
     }
 
     [Test]
-    public void MovingASlideToAnotherFolderCanBeUndone()
+    public void DraggingASlideRowPutsItWhereItIsDropped()
+    {
+        var context = New();
+        AddSlide();
+        AddSlide();
+        var rows = Main.PageViewRef;
+        var before = new[] { "New Slide", "New Slide (1)", "New Slide (2)" };
+        var after = new[] { "New Slide (1)", "New Slide", "New Slide (2)" };
+        CollectionAssert.AreEqual(before, Titles(Notebook()));
+
+        var last = rows.GetItemComponent(2).RectTransform;
+        EditorTests.Drag(rows.GetItemComponent(0).RectTransform, () =>
+        {
+            var r = Algorithm.GetScreenRectangle(last);
+            return new Vector2(r.center.x, r.yMin + r.height * 0.75f);
+        });
+
+        CollectionAssert.AreEqual(after, Titles(Notebook()));
+        CollectionAssert.AreEqual(after, rows.DataSource.Select(i => i.PageRef.Content.title));
+        Until(() => context.IsEdit, "no edit mark");
+        Main.InvokeUndo();
+        CollectionAssert.AreEqual(before, Titles(Notebook()));
+        Main.InvokeRedo();
+        var path = TempPath("Dragged.bf");
+        StandaloneFileBrowser.QueueAnswer(path);
+        Wait(Main.InvokeSaveAsAsync());
+        CollectionAssert.AreEqual(after, Titles(Read(path).Notebooks[0]));
+    }
+
+    [Test]
+    public void DroppingASlideOnAnotherFolderRowMovesItThere()
     {
         var context = New();
         AddSlide();
@@ -542,11 +572,13 @@ public class DocumentTests
         Main.NotebookViewRef.Select(0);
         Frames(3);
 
-        context.MovePageToNotebook(Notebook(0).Content.pages[1], Notebook(1));
+        var folder = Main.NotebookViewRef.GetItemComponent(1).RectTransform;
+        EditorTests.Drag(Main.PageViewRef.GetItemComponent(1).RectTransform, () => Algorithm.GetScreenRectangle(folder).center);
 
         CollectionAssert.AreEqual(new[] { "New Slide" }, Titles(Notebook(0)));
         CollectionAssert.AreEqual(new[] { "New Slide", "New Slide (1)" }, Titles(Notebook(1)));
         Assert.AreEqual(1, Main.PageViewRef.GetItemsCount());
+        Until(() => context.IsEdit, "no edit mark");
         Main.InvokeUndo();
         Assert.AreEqual(2, Notebook(0).Content.pages.Count);
         Assert.AreEqual(1, Notebook(1).Content.pages.Count);

@@ -610,10 +610,12 @@ public class EditorTests
     }
 
     // Drags the view with the mouse and drops it where target says once the page has settled.
-    public static void Drag(ElementCompornent view, Func<Vector2> target)
+    public static void Drag(ElementCompornent view, Func<Vector2> target) => Drag(view.rectTransform, target);
+
+    public static void Drag(RectTransform view, Func<Vector2> target)
     {
-        Settle(view.rectTransform);
-        var from = Point(view.rectTransform);
+        Settle(view);
+        var from = Point(view);
         Input.mousePosition = from;
         Frames(1);
         Input.SetMouseButton(0, true);
