@@ -428,6 +428,22 @@ public class EditorTests
     }
 
     [Test]
+    public void DeleteKeyOnAClickedGroupRemovesItsRunAndUndoBringsItBack()
+    {
+        OpenPage("|xy|z|");
+
+        Click(Groups().Single().rectTransform, height: 0.98f);
+        Press(KeyCode.Delete);
+        Assert.AreEqual("|z|", Shape());
+        Ctrl(KeyCode.Z);
+        Assert.AreEqual("|xy|z|", Shape());
+
+        Click(Groups().Single().rectTransform, height: 0.98f);
+        Press(KeyCode.Backspace);
+        Assert.AreEqual("|z|", Shape());
+    }
+
+    [Test]
     public void UndoAndRedoKeysStepThroughTheCommits()
     {
         OpenPage("|a|");
