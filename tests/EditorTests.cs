@@ -482,6 +482,7 @@ public class EditorTests
         CtrlShift(KeyCode.G);
         Assert.AreEqual("|a|c|b|", Shape());
         Assert.AreEqual("ac", Selected());
+        Assert.IsTrue(Elements.All(e => e.ElementLayout == ElementLayoutType.Vertical), "an element left alone is no longer in a grid");
         Until(() => Groups().Length == 0, "the group view stays");
     }
 

@@ -414,7 +414,7 @@ public static class Algorithm
     /// <summary>
     /// 区切りで分けたグループごとに、グループの値 (GroupColor, ElementLayout, GridLayout, FrameLayout, VerticalAlign, State.IsExpand) をそろえる。
     /// 値はグループの先頭の要素のもの。preferGroupedValue のときは、縦並び (Vertical) でない最初の要素のもの
-    /// (グループをつないだとき、すでにグループだった側の値を使う)。
+    /// (グループをつないだとき、すでにグループだった側の値を使う)。区切りの間に 1 つだけの要素は縦並びにする。
     /// </summary>
     public static List<Element> NormalizeCommonAttributes(IList<Element> elements, bool preferGroupedValue)
     {
@@ -422,6 +422,10 @@ public static class Algorithm
         foreach (var group in GroupBySeparator(result, e => e.IsSeparator))
         {
             var leader = result[group[0]];
+            if (group.Count < 2 && leader.ElementLayout != ElementLayoutType.Vertical)
+            {
+                leader = result[group[0]] = leader.SetElementLayout(ElementLayoutType.Vertical);
+            }
             if (preferGroupedValue)
             {
                 var grouped = group.Select(i => result[i]).FirstOrDefault(e => e.ElementLayout != ElementLayoutType.Vertical);

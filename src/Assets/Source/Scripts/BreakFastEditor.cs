@@ -1758,9 +1758,8 @@ public class BreakFastEditor : MonoBehaviour
 
         RebuildRectTransforms();
 
-        var selectedElements = categorized
-            .Where(e => e.Category == Algorithm.GroupCategory.SelectedElement)
-            .Select(e => e.element);
+        var selectedElements = newContentType.Elements
+            .Where((e, i) => categorized[i].Category == Algorithm.GroupCategory.SelectedElement);
 
         foreach (var component in _context.Components)
         {
