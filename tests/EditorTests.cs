@@ -428,6 +428,22 @@ public class EditorTests
     }
 
     [Test]
+    public void DeleteKeyOnAClickedGroupRemovesItsRunAndUndoBringsItBack()
+    {
+        OpenPage("|xy|z|");
+
+        Click(Groups().Single().rectTransform, height: 0.98f);
+        Press(KeyCode.Delete);
+        Assert.AreEqual("|z|", Shape());
+        Ctrl(KeyCode.Z);
+        Assert.AreEqual("|xy|z|", Shape());
+
+        Click(Groups().Single().rectTransform, height: 0.98f);
+        Press(KeyCode.Backspace);
+        Assert.AreEqual("|z|", Shape());
+    }
+
+    [Test]
     public void UndoAndRedoKeysStepThroughTheCommits()
     {
         OpenPage("|a|");
@@ -466,6 +482,7 @@ public class EditorTests
         CtrlShift(KeyCode.G);
         Assert.AreEqual("|a|c|b|", Shape());
         Assert.AreEqual("ac", Selected());
+        Assert.IsTrue(Elements.All(e => e.ElementLayout == ElementLayoutType.Vertical), "an element left alone is no longer in a grid");
         Until(() => Groups().Length == 0, "the group view stays");
     }
 
