@@ -95,7 +95,7 @@ public class HistoryTests
 
         var read = FileHistoryManager.LoadFromDatabase();
         Assert.AreEqual("/tmp/日本語 ノート.bf", read[0].filePath, "a sample document is not a recent file");
-        Assert.AreEqual(new DateTime(2031, 5, 6), read[0].time.Date);
+        Assert.AreEqual(new DateTime(2031, 5, 6, 7, 8, 9), read[0].time);
         CollectionAssert.AreEqual(new byte[] { 1, 2, 3 }, read[0].thumbnail);
     }
 

@@ -225,7 +225,7 @@ public static class FileHistoryManager
             deleteAll();
             foreach (Record record in _recentRecords)
             {
-                string date = record.time.ToString("yyyy-MM-dd");
+                string date = record.time.ToString("yyyy-MM-dd HH:mm:ss");
                 string path = record.filePath;
                 if (IsIgnoredPath(path))
                 {
