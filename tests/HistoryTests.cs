@@ -61,6 +61,17 @@ public class HistoryTests
         Until(() => Main.CurrentDocumentContext?.FilePath == path, "Open Recent does not open it");
     }
 
+    [Test]
+    public void RecentFileShowsTheFirstPageCoverWhenNoFolderHasOne()
+    {
+        var cover = new Texture2D(16, 12).EncodeToPNG();
+        var folder = new Notebook(new Notebook.ContentType { title = "Bare", pages = new[] { Page.NewPage("Covered", cover) }.ToList().AsReadOnly() });
+        var path = TempPath("Bare.bf");
+        File.WriteAllBytes(path, NanoPlist.Plist.WriteObjectBinary(DocumentSerialization.PackDocument(new Document(new Document.ContentType { notebooks = new[] { folder }.ToList().AsReadOnly() }))));
+        Open(path);
+        CollectionAssert.AreEqual(cover, FileHistoryManager.RecentRecords[0].thumbnail);
+    }
+
     // The list's rule alone: its listeners (the database, the home screen, the menu) are left out while it runs.
     [Test]
     public void RecentFilesKeepTheNewestTwentyOnceEach()

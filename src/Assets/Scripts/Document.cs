@@ -18,7 +18,7 @@ public class Document
 				return notebook.Content.coverImageData;
 			}
 
-			Notebook p = Content.notebooks.Where (p => p.Content.coverImageData.Length != 0).FirstOrDefault ();
+			Page p = Content.notebooks.SelectMany (n => n.Content.pages).Where (p => p.Content.coverImageData.Length != 0).FirstOrDefault ();
 			if (p != null) {
 				return p.Content.coverImageData;
 			}
