@@ -499,6 +499,7 @@ public class MediaTests
         Assert.AreEqual(new FileInfo(mp4).Length, video.VideoFileByteLength);
         Assert.AreEqual(BreakFast.IO.File.ImageFormat.JPG, BreakFast.IO.File.GetImageFormat(video.VideoThumbnailBytes));
         Assert.AreEqual(new Rect(0, 0, 64, 48), video.VideoThumbnailSprite.rect);
+        Assert.IsTrue(Wait(BreakFast.IO.File.LoadVideoAsync(mp4)).IsExpand, "a wide video's ratio is lost");
     }
 
     [Test]

@@ -611,6 +611,7 @@ namespace BreakFast.IO
                 content.Height = HightType.High;
                 content.CropPosition = AlignmentMode.Center;
                 content.ImagePathForDebug = "";
+                Algorithm.AvoidNull(ref content.ContentState, new ElementImage.State());
                 content.ContentState.IsExpand = Algorithm.GetRatio(texture) > 1;
             }
             catch (Exception e)
