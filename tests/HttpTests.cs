@@ -250,6 +250,16 @@ public class HttpTests
     }
 
     [Test]
+    public void PreviewMovieOfAMissingFileIsABadRequest()
+    {
+        Open(WriteDocument("Gone.bf", Video(TempPath("gone.mp4"))));
+        var guid = ((ElementImage)Shown()[0]).Content.ImageGuid;
+
+        Assert.AreEqual(HttpStatusCode.InternalServerError, Send(HttpMethod.Get, $"/preview/movie/{guid}.mp4").StatusCode);
+        Assert.AreEqual(HttpStatusCode.InternalServerError, Send(HttpMethod.Get, $"/preview/movie/{guid}", "bytes=0-3").StatusCode);
+    }
+
+    [Test]
     public void PreviewMovieStreamsATextBackgroundVideo()
     {
         var file = TempPath("background.mp4");

@@ -86,6 +86,10 @@ public static class HttpServerHelper
                 }
             }
         }
+        else
+        {
+            ResponseBadRequest(context);
+        }
     }
 
     public async static UniTaskVoid ResponseMovieRangeRequest(HttpListenerContext context, string path, string range)
@@ -164,6 +168,10 @@ public static class HttpServerHelper
                     fs.Close();
                 }
             }
+        }
+        else
+        {
+            ResponseBadRequest(context);
         }
     }
 
