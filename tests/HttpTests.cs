@@ -295,7 +295,8 @@ public class HttpTests
         Assert.IsFalse(html.Contains("{{"), "a placeholder is left");
     }
 
-    static string PresentationPath(int n) => $"/presentation/{Main.CurrentDocumentContext.Id}/New%20Folder/New%20Slide/{n}";
+    // A client finds the open document's id in /config.
+    static string PresentationPath(int n) => $"/presentation/{JsonUtility.FromJson<HttpConfigController.Config>(Get("/config")).documentId}/New%20Folder/New%20Slide/{n}";
 
     [Test]
     public void PresentationAnswersTheNthElementAndSetsItsPresenterTextUndoably()

@@ -9,6 +9,7 @@ public class HttpConfigController : HttpBaseController
     {
         public int httpPort;
         public int websocketPort;
+        public string documentId;
     }
 
     public override void ProcessRequest(HttpListenerContext context)
@@ -18,7 +19,7 @@ public class HttpConfigController : HttpBaseController
 
     public override async UniTaskVoid ProcessRequestAsync(HttpListenerContext context)
     {
-        var json = JsonUtility.ToJson(new Config { httpPort = HttpServer.Instance.httpPort, websocketPort = HttpServer.Instance.websocketPort });
+        var json = JsonUtility.ToJson(new Config { httpPort = HttpServer.Instance.httpPort, websocketPort = HttpServer.Instance.websocketPort, documentId = MainController.CurrentDocumentContext?.Id });
         HttpServerHelper.ResponseString(context, json, 200);
     }
 }
