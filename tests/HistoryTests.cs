@@ -61,6 +61,17 @@ public class HistoryTests
         Until(() => Main.CurrentDocumentContext?.FilePath == path, "Open Recent does not open it");
     }
 
+    [Test]
+    public void RecentFileShowsTheFirstPageCoverWhenNoFolderHasOne()
+    {
+        var cover = new Texture2D(16, 12).EncodeToPNG();
+        var folder = new Notebook(new Notebook.ContentType { title = "Bare", pages = new[] { Page.NewPage("Covered", cover) }.ToList().AsReadOnly() });
+        var path = TempPath("Bare.bf");
+        File.WriteAllBytes(path, NanoPlist.Plist.WriteObjectBinary(DocumentSerialization.PackDocument(new Document(new Document.ContentType { notebooks = new[] { folder }.ToList().AsReadOnly() }))));
+        Open(path);
+        CollectionAssert.AreEqual(cover, FileHistoryManager.RecentRecords[0].thumbnail);
+    }
+
     // The list's rule alone: its listeners (the database, the home screen, the menu) are left out while it runs.
     [Test]
     public void RecentFilesKeepTheNewestTwentyOnceEach()
@@ -95,7 +106,7 @@ public class HistoryTests
 
         var read = FileHistoryManager.LoadFromDatabase();
         Assert.AreEqual("/tmp/日本語 ノート.bf", read[0].filePath, "a sample document is not a recent file");
-        Assert.AreEqual(new DateTime(2031, 5, 6), read[0].time.Date);
+        Assert.AreEqual(new DateTime(2031, 5, 6, 7, 8, 9), read[0].time);
         CollectionAssert.AreEqual(new byte[] { 1, 2, 3 }, read[0].thumbnail);
     }
 

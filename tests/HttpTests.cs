@@ -250,6 +250,16 @@ public class HttpTests
     }
 
     [Test]
+    public void PreviewMovieOfAMissingFileIsABadRequest()
+    {
+        Open(WriteDocument("Gone.bf", Video(TempPath("gone.mp4"))));
+        var guid = ((ElementImage)Shown()[0]).Content.ImageGuid;
+
+        Assert.AreEqual(HttpStatusCode.InternalServerError, Send(HttpMethod.Get, $"/preview/movie/{guid}.mp4").StatusCode);
+        Assert.AreEqual(HttpStatusCode.InternalServerError, Send(HttpMethod.Get, $"/preview/movie/{guid}", "bytes=0-3").StatusCode);
+    }
+
+    [Test]
     public void PreviewMovieStreamsATextBackgroundVideo()
     {
         var file = TempPath("background.mp4");
@@ -285,7 +295,8 @@ public class HttpTests
         Assert.IsFalse(html.Contains("{{"), "a placeholder is left");
     }
 
-    static string PresentationPath(int n) => $"/presentation/{Main.CurrentDocumentContext.Id}/New%20Folder/New%20Slide/{n}";
+    // A client finds the open document's id in /config.
+    static string PresentationPath(int n) => $"/presentation/{JsonUtility.FromJson<HttpConfigController.Config>(Get("/config")).documentId}/New%20Folder/New%20Slide/{n}";
 
     [Test]
     public void PresentationAnswersTheNthElementAndSetsItsPresenterTextUndoably()
