@@ -757,4 +757,40 @@ public class EditorTests
         Assert.IsTrue(((ElementTextCompornent)View('b')).IsTextAreaActive);
         Assert.IsFalse(((ElementTextCompornent)View('a')).IsTextAreaActive);
     }
+
+    // While a text is edited in place the keys are the text's: Backspace takes the character before the cursor.
+    [Test]
+    public void TypingInPlaceEditsTheTextAndBackspaceTakesOneCharacter()
+    {
+        OpenPage("|t|u|");
+        Click(View('t'));
+        Press(KeyCode.Return);
+        Input.AddInputString("Hix");
+        Frames(2);
+        Press(KeyCode.Backspace);
+        Input.AddInputString("\ny");
+        Frames(2);
+        Press(KeyCode.Return, KeyCode.LeftControl);
+
+        Assert.AreEqual("|t|u|", Shape());
+        Assert.AreEqual("tHi\ny", ((ElementText)Elements[1]).Content.ContentText);
+        Assert.IsFalse(((ElementTextCompornent)View('t')).IsTextAreaActive);
+    }
+
+    // A click inside the open text (not a double click) keeps the edit and moves into the caption.
+    [Test]
+    public void ClickInsideTheOpenTextKeepsTheEditAndMovesToTheCaption()
+    {
+        OpenPage("|t|u|");
+        var view = (ElementTextCompornent)View('t');
+        Click(view);
+        Press(KeyCode.Return);
+        Wait(0.5f);
+        Click(view.CaptionTextAreaRef.GetComponent<RectTransform>(), reaches: go => go.GetComponentInParent<ElementTextCompornent>() == view);
+        Input.AddInputString("Note");
+        Frames(2);
+
+        Assert.IsTrue(view.IsTextAreaActive);
+        Assert.AreEqual("Note", view.CaptionTextAreaRef.Text);
+    }
 }

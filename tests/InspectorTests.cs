@@ -575,6 +575,28 @@ public class InspectorTests
         }
     }
 
+    // In the chart's data Ctrl+A selects the text, not the page's elements, and Ctrl+C copies it as tab separated cells.
+    [Test]
+    public void ChartDataCopiesAsTabSeparatedCells()
+    {
+        try
+        {
+            OpenPage(ElementWidget.Default(WidgetType.Chart), ElementText.Default());
+            var chart = Sub<ChartWidgetInspector>(Select<WidgetInspectorController>(0), "chartWidgetInspector");
+            var area = Field<InspectorScrollTextArea>(chart, "chartDataTextArea");
+            area.ForceFocus(false);
+            Frames(2);
+            EditorTests.Ctrl(KeyCode.A);
+            EditorTests.Ctrl(KeyCode.C);
+            Assert.AreEqual("Breakfast\t300\nLunch\t200\nDinner\t100", GUIUtility.systemCopyBuffer);
+            Assert.IsTrue(chart.gameObject.activeInHierarchy, "the chart's inspector stays");
+        }
+        finally
+        {
+            GUIUtility.systemCopyBuffer = "";
+        }
+    }
+
     // Types into an input field as the user does: select it, type, leave it.
     static void Enter(InputField field, string typed)
     {

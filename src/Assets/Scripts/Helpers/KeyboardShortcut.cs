@@ -21,6 +21,14 @@ public static class KeyboardShortcut
         get { return Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift); }
     }
 
+    /// <summary>
+    /// IMGUIのテキストエリアがキーボードを持っているか。その間、編集のキーはテキストのもの
+    /// </summary>
+    public static bool IsTextEditing
+    {
+        get { return GUIUtility.keyboardControl != 0; }
+    }
+
     #region ラベル
 
     /// <summary>
@@ -51,28 +59,28 @@ public static class KeyboardShortcut
 
     #region 判定
 
-    public static bool GetKeyUndo() => getKeyCtrl(KeyCode.Z);
-    public static bool GetKeyRedo() => getKeyCtrlShift(KeyCode.Z);
-    public static bool GetKeyCopy() => getKeyCtrl(KeyCode.C);
-    public static bool GetKeyPaste() => getKeyCtrl(KeyCode.V);
-    public static bool GetKeyDuplicate() => getKeyCtrl(KeyCode.D);
-    public static bool GetKeyCut() => getKeyCtrl(KeyCode.X);
-    public static bool GetKeySelectAll() => getKeyCtrl(KeyCode.A);
+    public static bool GetKeyUndo() => !IsTextEditing && getKeyCtrl(KeyCode.Z);
+    public static bool GetKeyRedo() => !IsTextEditing && getKeyCtrlShift(KeyCode.Z);
+    public static bool GetKeyCopy() => !IsTextEditing && getKeyCtrl(KeyCode.C);
+    public static bool GetKeyPaste() => !IsTextEditing && getKeyCtrl(KeyCode.V);
+    public static bool GetKeyDuplicate() => !IsTextEditing && getKeyCtrl(KeyCode.D);
+    public static bool GetKeyCut() => !IsTextEditing && getKeyCtrl(KeyCode.X);
+    public static bool GetKeySelectAll() => !IsTextEditing && getKeyCtrl(KeyCode.A);
     public static bool GetKeyInvokeSave() => getKeyCtrl(KeyCode.S);
     public static bool GetKeyInvokeSaveAs() => getKeyCtrlShift(KeyCode.S);
     public static bool GetKeyInvokeOpen() => getKeyCtrl(KeyCode.O);
     public static bool GetKeyInvokeNew() => getKeyCtrl(KeyCode.N);
     public static bool GetKeyInvokeClose() => getKeyCtrl(KeyCode.W);
     public static bool GetKeyInvokeQuit() => getKeyCtrl(KeyCode.Q);
-    public static bool GetKeyInvokeGroup() => getKeyCtrl(KeyCode.G);
-    public static bool GetKeyInvokeUnGroup() => getKeyCtrlShift(KeyCode.G);
+    public static bool GetKeyInvokeGroup() => !IsTextEditing && getKeyCtrl(KeyCode.G);
+    public static bool GetKeyInvokeUnGroup() => !IsTextEditing && getKeyCtrlShift(KeyCode.G);
 
     /// <summary>
     /// Delete または BackSpace が押されたか
     /// </summary>
     public static bool GetKeyDelete()
     {
-        return Input.GetKeyDown(KeyCode.Delete) || Input.GetKeyDown(KeyCode.Backspace);
+        return !IsTextEditing && (Input.GetKeyDown(KeyCode.Delete) || Input.GetKeyDown(KeyCode.Backspace));
     }
 
     /// <summary>

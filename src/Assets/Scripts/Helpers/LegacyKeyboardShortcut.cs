@@ -1,19 +1,16 @@
 using UnityEngine;
 
 /// <summary>
-/// IMGUI（OnGUI）のイベントによるキーボードショートカットの判定
+/// 旧Input（UnityEngine.Input）によるキーボードショートカットの判定。
+/// IMGUIのイベントがテキストエリアに使われた後（OnGUIの中）でも判定できる
 /// </summary>
 public static class LegacyKeyboardShortcut
 {
     /// <summary>
-    /// 現在のイベントが Ctrl + キー の押下か。OnGUIの中で呼ぶ
+    /// Ctrlが押されていて、キーがこのフレームで押されたか
     /// </summary>
     public static bool GetKeyCtrl(KeyCode key)
     {
-        Event current = Event.current;
-        return current != null &&
-               current.type == EventType.KeyDown &&
-               current.control &&
-               current.keyCode == key;
+        return KeyboardShortcut.IsCtrl && Input.GetKeyDown(key);
     }
 }

@@ -225,7 +225,7 @@ public class InspectorScrollTextArea : MonoBehaviour, IPointerClickHandler
     private bool _selectAll;
     private bool _setSelectAll;
     private bool _setTextEnd;
-    private bool isForceFocused;
+    private bool isForceFocused = true;
 
     private void OnGUI()
     {
