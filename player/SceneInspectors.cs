@@ -76,8 +76,16 @@ namespace BreakFast.Player
             main.ThemeInspectorControllerRef.ThemeToggleRefs = Toggles(main.ThemeInspectorControllerRef, "Theme", Enum.GetValues(typeof(ThemeType)).Length);
             Set(main.ScreenModeInspectorRef, "toggles", Toggles(main.ScreenModeInspectorRef, "Mode", 4).ToArray());
             var cover = main.CoverImageInspectorControllerRef;
-            NewButton(cover, "Import").onClick.AddListener(cover.OnSelectedImport);
-            NewButton(cover, "MediaSelector").onClick.AddListener(cover.OnSelectedMediaSelector);
+            var import = NewButton(cover, "Import");
+            import.onClick.AddListener(cover.OnSelectedImport);
+            var media = NewButton(cover, "MediaSelector");
+            media.onClick.AddListener(cover.OnSelectedMediaSelector);
+            // Side by side under the inspector's top, so that the pointer reaches each.
+            foreach (var (button, x) in new[] { (import, -55f), (media, 55f) })
+            {
+                ((RectTransform)button.transform).pivot = new Vector2(0.5f, 1f);
+                ((RectTransform)button.transform).anchoredPosition = new Vector2(x, 0f);
+            }
         }
 
         // The pictogram's icon lists sit in a scroll view: recently used icons, then all icons.

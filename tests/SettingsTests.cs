@@ -169,14 +169,15 @@ public class SettingsTests
         Assert.IsEmpty(missing);
     }
 
-    // A tooltip shows two seconds after the pointer enters (run here at fifty times the speed), unless turned off.
+    // A tooltip shows two seconds after the pointer enters its control (run here at fifty times the speed), unless turned off.
     [TestCase("0", true)]
     [TestCase("1", false)]
     public void TooltipsShowOnlyWhenTurnedOn(string setting, bool shown)
     {
         SettingsManager.Instance.SetSetting(SettingEnum.SectionType.General, SettingEnum.KeyType.Tooltip, setting);
+        Open(WriteDocument("Tooltip.bf"));
         var tooltip = Object.FindObjectOfType<BfTooltipManager>().SearchButtonTooltipRef;
-        tooltip.OnPointerEnter(null);
+        Input.mousePosition = EditorTests.Point(tooltip.Rtf);
         Frames(1);
         Time.timeScale = 50f;
         var end = Time.time + 5f;
@@ -184,9 +185,9 @@ public class SettingsTests
         EngineLoop.RunUntil(() => Balloon() != null || Time.time > end, 5);
         Time.timeScale = 1f;
         var text = Balloon()?.Text;
-        tooltip.OnPointerExit(null);
+        Input.mousePosition = Vector3.zero;
         tooltip.Hide();
-        Frames(1);
+        CloseAll();
 
         Assert.AreEqual(shown ? LanguageHelper.GetTooltipText("OpenSearchButton") : null, text);
     }
