@@ -134,15 +134,18 @@ public class EditorTests
         return default;
     }
 
-    // Waits until the target stays where it is (views glide to their places after a change of the page).
+    // Waits until the target stays where it is (views glide to their places after a change of the page;
+    // a group's frame may stand while its elements still glide into it).
     public static void Settle(RectTransform target)
     {
-        var last = Algorithm.GetScreenRectangle(target);
+        var parts = target.GetComponent<ElementGroupCompornent>()?.GetElementTransforms().Append(target).ToArray() ?? new[] { target };
+        Vector2[] Places() => parts.Select(p => Algorithm.GetScreenRectangle(p).position).ToArray();
+        var last = Places();
         var since = Time.unscaledTime;
         Until(() =>
         {
-            var now = Algorithm.GetScreenRectangle(target);
-            if (Vector2.Distance(now.position, last.position) > 0.5f)
+            var now = Places();
+            if (now.Zip(last, Vector2.Distance).Any(d => d > 0.5f))
             {
                 last = now;
                 since = Time.unscaledTime;
