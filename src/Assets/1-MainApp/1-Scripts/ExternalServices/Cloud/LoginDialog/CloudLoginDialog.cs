@@ -158,7 +158,7 @@ namespace BreakFast.Cloud
             }
             catch (Exception ex)
             {
-                var authError = (AuthError)(ex.InnerException as FirebaseException).ErrorCode;
+                var authError = (AuthError?)(ex.InnerException as FirebaseException)?.ErrorCode;
                 Debug.LogError("[CloudLoginDialog] SignInWithEmailAndPasswordAsync encountered an error: " +
                                authError);
 
