@@ -167,13 +167,23 @@ namespace Firebase.Firestore
         {
             if (m_Fields == null)
                 throw new InvalidOperationException("Document " + Reference.Path + " does not exist");
-            object value = m_Fields;
+            if (!TryGetValue(path, out T value))
+                throw new InvalidOperationException("Field " + path + " not found in document " + Reference.Path);
+            return value;
+        }
+
+        // As GetValue, but false when the document or the field is not there.
+        public bool TryGetValue<T>(string path, out T value)
+        {
+            value = default(T);
+            object field = m_Fields;
             foreach (string name in path.Split('.'))
             {
-                if (!(value is Dictionary<string, object> map) || !map.TryGetValue(name, out value))
-                    throw new InvalidOperationException("Field " + path + " not found in document " + Reference.Path);
+                if (!(field is Dictionary<string, object> map) || !map.TryGetValue(name, out field))
+                    return false;
             }
-            return (T)FirestoreJson.ConvertTo(typeof(T), value);
+            value = (T)FirestoreJson.ConvertTo(typeof(T), field);
+            return true;
         }
     }
 

@@ -147,7 +147,8 @@ namespace BreakFast.Cloud
                         title = document.GetValue<string>("title"),
                         date = document.GetValue<Timestamp>("date"),
                         // passwordフィールド存在チェック
-                        password = !string.IsNullOrEmpty(document.GetValue<string>("password"))
+                        password = document.TryGetValue<string>("password", out string passwordValue) &&
+                                   !string.IsNullOrEmpty(passwordValue)
                     });
                 }
                 catch (Exception ex)
