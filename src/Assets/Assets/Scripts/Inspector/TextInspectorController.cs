@@ -66,6 +66,7 @@ public class TextInspectorController : IElementInspector
             }
         }
         
+        modifyElements = modifyElements.ToList();
         this._deliver(modifyElements);
     
         this._elements = modifyElements.Select(e => e.newElement).ToList();
