@@ -33,7 +33,7 @@ public class DocumentNode
             case NodeTarget.Page:
                 return Target.PageRef.Content.title;
             case NodeTarget.Element:
-                return Target.ElementIndices.SingleOrDefault().ElementRef.GetStatusString();
+                return Target.ElementIndices.First().ElementRef.GetStatusString();
             default:
                 return null;
         }
