@@ -287,7 +287,7 @@ public class MenuBarCreator : MonoBehaviour {
         else
             SaveMenu.IsEnable = false;
         CloseMenu.IsEnable = !HomeScreen.Instance.IsShowing;
-        SaveMenu.IsEnable = !HomeScreen.Instance.IsShowing;
+        SaveMenu.IsEnable = SaveMenu.IsEnable && !HomeScreen.Instance.IsShowing;
         SaveAsMenu.IsEnable = !HomeScreen.Instance.IsShowing;
         ExportHTMLMenu.IsEnable = !HomeScreen.Instance.IsShowing;
         PrintMenu.IsEnable = !HomeScreen.Instance.IsShowing;
