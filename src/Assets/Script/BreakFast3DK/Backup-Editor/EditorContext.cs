@@ -34,6 +34,7 @@ public class EditorContext
         if (HttpServer.Instance == null)
         {
             Debug.LogError("[EditorContext] HttpServer.Instance is missing.");
+            return;
         }
         HttpServer.Instance.BroadcastReload();
     }
