@@ -323,7 +323,7 @@ public class ChartWidgetInspector : WidgetInspectorBase
     {
         if (keycode == KeyCode.C && GUIUtility.systemCopyBuffer.Contains(","))
         {
-            GUIUtility.systemCopyBuffer = chartDataTextArea.text.Replace(",", "\t");
+            GUIUtility.systemCopyBuffer = GUIUtility.systemCopyBuffer.Replace(",", "\t");
         }
     }
 
