@@ -69,7 +69,7 @@ namespace BreakFast
 
 		public static string ParseUrlToYoutubeVideoId(this string url)
 		{
-			if (url.Contains(YoutubeShortenSignature))
+			if (url.Contains(YoutubeShortenSignature) || url.Contains("youtube.com/embed/"))
 			{
 				//常に末尾11文字
 				return url.Split('/').Last().Substring(0, 11);
@@ -144,7 +144,9 @@ namespace BreakFast
 				throw new VideoHttpException("[VideoUrlHelper] TextureRequest Http Error.");
 			}
 
-			var bytes = DownloadHandlerTexture.GetContent(thumbnailRequest).EncodeToPNG();
+			var texture = DownloadHandlerTexture.GetContent(thumbnailRequest);
+			var bytes = texture.EncodeToPNG();
+			UnityEngine.Object.Destroy(texture);
 			return new ServiceResponse(WebVideoService.Vimeo, thumbnailUrl, response.VideoId, bytes);
 		}
 
@@ -210,7 +212,9 @@ namespace BreakFast
 				else
 				{
 					//成功
-					var bytes = DownloadHandlerTexture.GetContent(request).EncodeToPNG();
+					var texture = DownloadHandlerTexture.GetContent(request);
+					var bytes = texture.EncodeToPNG();
+					UnityEngine.Object.Destroy(texture);
 					return new ServiceResponse(WebVideoService.YouTube, thumbnailUrl, id, bytes);
 				}
 			}
