@@ -330,7 +330,7 @@ public class VideoInspector : ImageInspectorBase
             var modifies = ImageInspectorController.Apply(elements, (content) =>
             {
                 content.VideoThumbnailBytes = texture.EncodeToPNG();
-                content.VideoThumbnailSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
+                content.VideoThumbnailSprite = Sprite.Create(Instantiate(texture), new Rect(0, 0, texture.width, texture.height), Vector2.zero);
                 content.ImageGuid = ImageCacheManager.CreateGuid();
                 return content;
             });
