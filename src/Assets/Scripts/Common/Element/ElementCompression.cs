@@ -135,6 +135,7 @@ namespace BreakFast
                 return bytes;
             }
 
+            GameObject.Destroy(texture2D);
             return imageBytes;
         }
 
