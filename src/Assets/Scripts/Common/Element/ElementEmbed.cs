@@ -65,8 +65,7 @@ namespace BreakFast
             }
             var p = (obj as ElementEmbed).Content;
             var c = this.Content;
-            p.Equals(c);
-            return false;
+            return p.Equals(c);
         }
 
         public override int GetHashCode()
