@@ -29,7 +29,7 @@ public class Document
 
 	public bool HasDuplicateNotebookTitle(Notebook notebook)
 	{
-		return !Notebooks.Any (n => n.Content.title == notebook.Content.title);
+		return Notebooks.Any (n => n.Content.title == notebook.Content.title);
 	}
 
 	#region Constructor and Content
