@@ -36,6 +36,7 @@ public class EmbedInspector : IElementInspector
 
     public void Commit(IEnumerable<ModifyElement> modifyElements)
     {
+        modifyElements = modifyElements.ToList();
         deliverElement.Invoke(modifyElements);
 
         // Set new elements from new array. because element require tag and proper id.
