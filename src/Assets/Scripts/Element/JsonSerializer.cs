@@ -65,8 +65,8 @@ namespace BreakFast
         {
             // テンプレートから枠だけ作る
             var template = LoadTemplate("template");
-            var rs = template.Replace(NOTEBOOK_TITLE, notebookTitle)
-                .Replace(PAGE_TITLE, pageTitle)
+            var rs = template.Replace(NOTEBOOK_TITLE, EscapeJsonString(notebookTitle))
+                .Replace(PAGE_TITLE, EscapeJsonString(pageTitle))
                 .Replace(THEME_TYPE, ((int)themeType).ToString())
                 .Replace(VERSION_DOCUMENT, BreakFast.IO.Migration.kCurrentVersion)
                 .Replace(VERSION_EDITOR, Application.version)
@@ -87,6 +87,28 @@ namespace BreakFast
                 jsonStrList.Add(json);
             }
             return string.Join(",", jsonStrList);
+        }
+
+        private static string EscapeJsonString(string s)
+        {
+            if (string.IsNullOrEmpty(s)) return s;
+            var sb = new System.Text.StringBuilder(s.Length);
+            foreach (var c in s)
+            {
+                switch (c)
+                {
+                    case '"': sb.Append("\\\""); break;
+                    case '\\': sb.Append("\\\\"); break;
+                    case '\n': sb.Append("\\n"); break;
+                    case '\r': sb.Append("\\r"); break;
+                    case '\t': sb.Append("\\t"); break;
+                    default:
+                        if (c < 0x20) sb.Append("\\u").Append(((int)c).ToString("x4"));
+                        else sb.Append(c);
+                        break;
+                }
+            }
+            return sb.ToString();
         }
 
         static string LoadTemplate(string path)
