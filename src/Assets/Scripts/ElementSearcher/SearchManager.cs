@@ -68,6 +68,16 @@ public class SearchManager : MonoBehaviour
     };
     IsActive = false;
   }
+  private void OnDestroy()
+  {
+    OnSearchModeOpen -= onSearchModeOpen;
+    OnSearchModeClose -= onSearchModeClose;
+    if (mainController != null && mainController.DocumentController != null)
+    {
+      mainController.DocumentController.OnDocumentOpen -= OnChangedDocument;
+      mainController.DocumentController.OnSelectedDocument -= OnChangedDocument;
+    }
+  }
   private void Update()
   {
     if (Input.GetMouseButtonDown(0))
