@@ -21,7 +21,7 @@ namespace BreakFast.IO
                 // ドラッグアンドドロップですべてのファイルパスを受け取る
                 NativePluginAPI.SetCopyDataFunction(
                     Marshal.GetFunctionPointerForDelegate(
-                        new CopyDataMessage(OnReceivedCopyDataMessage)
+                        copyDataMessage = new CopyDataMessage(OnReceivedCopyDataMessage)
                     )
                 );
             }
@@ -103,5 +103,7 @@ namespace BreakFast.IO
         }
 
         private delegate void CopyDataMessage(IntPtr str);
+
+        private static CopyDataMessage copyDataMessage;
     }
 }
