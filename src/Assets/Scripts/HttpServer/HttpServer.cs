@@ -230,6 +230,10 @@ public class HttpServer : MonoBehaviour
         }
         catch (Exception ex)
         {
+            if (httpListener == null)
+            {
+                return;
+            }
             Debug.LogException(ex);
             await UniTask.Delay(200);
             httpPort = UnityEngine.Random.Range(10000, 55000);
