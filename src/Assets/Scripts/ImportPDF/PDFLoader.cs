@@ -87,7 +87,9 @@ public static class PDFLoader
             {
                 int width = PointToPixel(settings.Dpi, page.GetPageSize(1f).x);
                 int height = PointToPixel(settings.Dpi, page.GetPageSize(1f).y);
-                byte[] bytes = settings.Document.Renderer.RenderPageToTexture(page, width, height).EncodeToPNG();
+                Texture2D pageTexture = settings.Document.Renderer.RenderPageToTexture(page, width, height);
+                byte[] bytes = pageTexture.EncodeToPNG();
+                UnityEngine.Object.Destroy(pageTexture);
                 ElementImage e = bytesToElementImage(bytes);
                 e.IsExpand = false;
                 newElements.Add(e);
