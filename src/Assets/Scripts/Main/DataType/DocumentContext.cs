@@ -179,7 +179,8 @@ public class DocumentContext
         
         _undoManager.Commit(_document);
         
-        var notebookContent = _selectedNotebook.Content;
+        var oldNotebook = _document.Content.notebooks[notebookIndex];
+        var notebookContent = oldNotebook.Content;
         notebookContent.pages = notebookContent.pages
             .SetCopy(pageIndex, newPage)
             .ToList()
@@ -195,10 +196,13 @@ public class DocumentContext
         _document = new Document(documentContent);
         
         _notebookItemObservable[notebookIndex].NotebookRef = editNotebook;
-        _pageItemObservable[pageIndex].PageRef = newPage;
-        _pageItemObservable.CollectionChanged();
+        if (_selectedNotebook == oldNotebook)
+        {
+            _pageItemObservable[pageIndex].PageRef = newPage;
+            _pageItemObservable.CollectionChanged();
 
-        _selectedNotebook = editNotebook;
+            _selectedNotebook = editNotebook;
+        }
     }
 
     public void PullNotebookItemsObservable()
@@ -396,6 +400,7 @@ public class DocumentContext
         
         var documentContent = _document.Content;
         
+        bool isSelectedNotebook = documentContent.notebooks[notebookIndex] == _selectedNotebook;
         var notebookContent = documentContent.notebooks[notebookIndex].Content;
         notebookContent.pages = notebookContent.pages.RemoveCopy(pageIndex).ToList().ToReadOnly();
         var editNotebook = new Notebook(notebookContent);
@@ -404,11 +409,17 @@ public class DocumentContext
         
         _document = new Document(documentContent);
 
-        _pageItemObservable.RemoveAt(pageIndex);
+        if (isSelectedNotebook)
+        {
+            _pageItemObservable.RemoveAt(pageIndex);
+        }
         
         _notebookItemObservable[notebookIndex].NotebookRef = editNotebook;
 
-        _selectedNotebook = editNotebook;
+        if (isSelectedNotebook)
+        {
+            _selectedNotebook = editNotebook;
+        }
     }
 
     public void Undo()
