@@ -62,7 +62,8 @@ public class FpsSavingManager : MonoBehaviour
         _mousePosition = new Vector2();
         _idleTime = Time.realtimeSinceStartup;
         _mouseWheelTime = Time.realtimeSinceStartup;
-        SetSaving(FpsType.Normal);
+        if (_isActive)
+            SetSaving(FpsType.Normal);
     }
 
     private void Update()
