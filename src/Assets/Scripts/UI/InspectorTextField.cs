@@ -250,6 +250,7 @@ public class InspectorTextField : MonoBehaviour, IBeginDragHandler, IDragHandler
             GUI.SetNextControlName (controlName);
 
             switch (this.textFieldStyle) {
+                case TextFieldStyle.NumberOnly:
                 case TextFieldStyle.RawText:
                     if (immutable) {
                         GUI.TextField (relativeRect, this.Text, MaxLength);
