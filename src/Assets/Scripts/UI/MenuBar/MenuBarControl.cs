@@ -224,6 +224,11 @@ public class MenuBarControl : MonoBehaviour
 
         isExecutable = false;
         isOn = false;
+        bool wasOpen = _CurrentOpenedMenu.Menu != null;
+        _CurrentOpenedMenu = new OpenedMenu();
+        _CurrentOpenedChildMenu = new OpenedMenu();
+        if (wasOpen)
+            OnMenuClose();
     }
 
     public MenuBarElement GetMenuBarElement()
