@@ -323,6 +323,8 @@ namespace BreakFast
             if (webRequest.isNetworkError || webRequest.isHttpError)
             {
                 Debug.Log("WEB Error");
+                _currentMediaList = new MediaList();
+                _currentMediaList.Media = new Media[0];
             }
             else
             {
