@@ -28,6 +28,7 @@ namespace BreakFast
         System.Action _onSelected;
 
         ItemType _currentItemType = ItemType.FileOpen;
+        bool _ownsSprite = false;
         
         void Start()
         {
@@ -69,6 +70,7 @@ namespace BreakFast
             _basePath = "";
             
             Image.sprite = OpenFileIcon;
+            _ownsSprite = false;
             Toggle.isOn = false;
             this.gameObject.SetActive(true);
             yield break;
@@ -77,6 +79,7 @@ namespace BreakFast
         public IEnumerator Make(ToggleGroup toggleGroup, string basePath, MediaSelectorDialog.Media media, Action onSelected)
         {
             _currentItemType = ItemType.SelectPath;
+            _ownsSprite = false;
             Toggle.group = toggleGroup;
             _basePath = basePath;
             _media = media;
@@ -112,8 +115,11 @@ namespace BreakFast
                 {
                     try
                     {
-                        DisposableTexture2D disposableTexture2D = new DisposableTexture2D(((DownloadHandlerTexture)webRequest.downloadHandler).texture);
-                        Image.sprite = disposableTexture2D.ToSpriteDownsized(256);
+                        using (DisposableTexture2D disposableTexture2D = new DisposableTexture2D(((DownloadHandlerTexture)webRequest.downloadHandler).texture))
+                        {
+                            Image.sprite = disposableTexture2D.ToSpriteDownsized(256);
+                            _ownsSprite = true;
+                        }
                     }
                     catch (Exception e)
                     {
@@ -196,7 +202,7 @@ namespace BreakFast
                 UnityWebRequest webRequest = UnityWebRequest.Get(uri);
                 yield return webRequest.SendWebRequest();
 
-                if (webRequest.isHttpError || webRequest.isHttpError)
+                if (webRequest.isNetworkError || webRequest.isHttpError)
                 {
                     Debug.Log("MediaSelectorGridItem:WEB Error");
                 }
@@ -217,7 +223,7 @@ namespace BreakFast
 
         private void OnDestroy()
         {
-            if (Image.sprite != null)
+            if (_ownsSprite && Image.sprite != null)
             {
                 Destroy(Image.sprite);
                 Image.sprite = null;
