@@ -306,7 +306,7 @@ public class MainController : MonoBehaviour
 					string filePath = Algorithm.GetNFCNormalizedString(path);
 					try
 					{
-						Document documentResolved = _documentContext.ResolveRelatedFiles(filePath);
+						Document documentResolved = document.ResolveRelatedFiles(filePath);
 						SaveTo(filePath, documentResolved);
 					}
 					catch (Exception exception)
@@ -314,10 +314,10 @@ public class MainController : MonoBehaviour
 						UnityEngine.Debug.LogException(exception);
 						UnityEngine.Debug.LogError(
 							"[MainController] RequestButUnsaved: Failed to resolve related file paths. Save only absolute paths instead.");
-						SaveTo(filePath, _documentContext.CurrentDocument);
+						SaveTo(filePath, document.CurrentDocument);
 					}
 				};
-				if (string.IsNullOrEmpty(_documentContext.FilePath) || _documentContext.IsReadOnly) {
+				if (string.IsNullOrEmpty(document.FilePath) || document.IsReadOnly) {
 					FileBrowser.SaveFilePanel(
 						"Save Document",
 						null,
@@ -334,7 +334,7 @@ public class MainController : MonoBehaviour
 						});
 				}
 				else {
-					saveFile(_documentContext.FilePath);
+					saveFile(document.FilePath);
 					DocumentControllerRef.ForceClose(document);
 				}
 
@@ -1761,42 +1761,48 @@ public class MainController : MonoBehaviour
 	private async UniTask exportDocumentAsync(string filePath)
 	{
 		Action closeIndicator = AppDialog.ShowLoadingIndicator();
-		await UniTask.Yield();
-		string pathDataDirectoryName = "data";
-		string filename = Path.GetFileNameWithoutExtension(filePath);
-		string exportDirPath = Path.Combine(Path.GetDirectoryName(filePath), filename);
-		string exportDataDirPath = Path.Combine(exportDirPath, pathDataDirectoryName);
-		if (!Directory.Exists(exportDirPath))
+		try
 		{
-			Directory.CreateDirectory(exportDirPath);
-			Directory.CreateDirectory(exportDataDirPath);
+			await UniTask.Yield();
+			string pathDataDirectoryName = "data";
+			string filename = Path.GetFileNameWithoutExtension(filePath);
+			string exportDirPath = Path.Combine(Path.GetDirectoryName(filePath), filename);
+			string exportDataDirPath = Path.Combine(exportDirPath, pathDataDirectoryName);
+			if (!Directory.Exists(exportDirPath))
+			{
+				Directory.CreateDirectory(exportDirPath);
+				Directory.CreateDirectory(exportDataDirPath);
+			}
+			else
+			{
+				UnityEngine.Debug.LogFormat("{0} exists.", exportDirPath);
+			}
+			await UniTask.Yield();
+			List<string> exportFullPathList = new List<string>();
+			List<string> srcFilepathList = new List<string>();
+			Document replacedDocument = _documentContext.ResolveRelatedFiles(exportDirPath, ref srcFilepathList, ref exportFullPathList);
+			await UniTask.Yield();
+			for (int i = 0; i < exportFullPathList.Count; i++)
+			{
+				BreakFast.IO.File.ExportVideo(srcFilepathList[i], exportFullPathList[i]);
+			}
+			await UniTask.Yield();
+			string path;
+			if (filePath.Substring(filePath.Length - 1, 1) == ".")
+			{
+				path = filePath.Substring(0, filePath.Length - 1);
+			}
+			else
+			{
+				path = filePath;
+			}
+			exportToDocument(path, replacedDocument);
+			_documentContext.IsEdit = false;
 		}
-		else
+		finally
 		{
-			UnityEngine.Debug.LogFormat("{0} exists.", exportDirPath);
+			closeIndicator.Invoke();
 		}
-		await UniTask.Yield();
-		List<string> exportFullPathList = new List<string>();
-		List<string> srcFilepathList = new List<string>();
-		Document replacedDocument = _documentContext.ResolveRelatedFiles(exportDirPath, ref srcFilepathList, ref exportFullPathList);
-		await UniTask.Yield();
-		for (int i = 0; i < exportFullPathList.Count; i++)
-		{
-			BreakFast.IO.File.ExportVideo(srcFilepathList[i], exportFullPathList[i]);
-		}
-		await UniTask.Yield();
-		string path;
-		if (filePath.Substring(filePath.Length - 1, 1) == ".")
-		{
-			path = filePath.Substring(0, filePath.Length - 1);
-		}
-		else
-		{
-			path = filePath;
-		}
-		exportToDocument(path, replacedDocument);
-		_documentContext.IsEdit = false;
-		closeIndicator.Invoke();
 		await UniTask.Yield();
 	}
 	//
