@@ -395,6 +395,7 @@ namespace BreakFast
                 throw new ArgumentException();
             }
             var content = new Document.ContentType();
+            DocumentSerialization.guids.Clear();
 
             var notebooks = dict["notebooks"] as List<object>;
             if (defferedElement) {
