@@ -36,8 +36,13 @@ namespace BreakFast {
                 var paths = GetPresetCoverImagePaths("preset_random_color.json");
                 var path = paths.ToArray()[UnityEngine.Random.Range(0, paths.Count())];
                 var texture = new Texture2D(8, 8);
-                texture.LoadImage(File.ReadAllBytes(path));
-                return texture.EncodeToJPG(80);
+                try {
+                    texture.LoadImage(File.ReadAllBytes(path));
+                    return texture.EncodeToJPG(80);
+                }
+                finally {
+                    UnityEngine.Object.Destroy(texture);
+                }
             }
             catch (Exception ex) {
                 Debug.LogException(ex);
@@ -50,8 +55,13 @@ namespace BreakFast {
                 var paths = GetPresetCoverImagePaths("preset_random.json");
                 var path = paths.ToArray()[UnityEngine.Random.Range(0, paths.Count())];
                 var texture = new Texture2D(8, 8);
-                texture.LoadImage(File.ReadAllBytes(path));
-                return texture.EncodeToJPG(80);
+                try {
+                    texture.LoadImage(File.ReadAllBytes(path));
+                    return texture.EncodeToJPG(80);
+                }
+                finally {
+                    UnityEngine.Object.Destroy(texture);
+                }
             }
             catch (Exception ex) {
                 Debug.LogException(ex);
