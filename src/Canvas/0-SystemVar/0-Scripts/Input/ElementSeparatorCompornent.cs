@@ -165,7 +165,8 @@ public class ElementSeparatorCompornent
 			{
 				var elem = ElementImage.LoadAsStandardImageFromBytes(texture.EncodeToPNG());
 				var newElements = new List<Element>() {
-					elem
+					elem,
+					new ElementSeparator(),
 				}; 
 				editorRef.InsertNewElements(newElements, index, select:true);
 			}
