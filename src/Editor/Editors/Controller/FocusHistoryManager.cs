@@ -121,6 +121,11 @@ public class FocusHistoryManager : MonoBehaviour
                 foundIndex++;
             }
 
+            if (foundIndex >= pageViewRef.DataSource.Count)
+            {
+                return;
+            }
+
             pageViewRef.Select(foundIndex);
             pageViewRef.ScrollTo(foundIndex);
         }
