@@ -129,6 +129,10 @@ namespace BreakFast.IO
 							gridIndexes.Add(i);
 						}
 					}
+					foreach (var index in gridIndexes)
+					{
+						gridSizes[index] = gridIndexes.Count;
+					}
 
 					var horizontalLayoutGridTypeTbl = new GridLayoutType[] { GridLayoutType.Tile2, GridLayoutType.Tile2, GridLayoutType.Tile2, GridLayoutType.Tile3, GridLayoutType.Tile4 };
 					for (var i = 0; i < elementObjects.Count; ++i)
