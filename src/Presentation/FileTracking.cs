@@ -29,7 +29,8 @@ public class FileTracking
             return true;
         }
 
-        if (_presentations.Except(other._presentations, new IdentityEqualityComparer<Presentation>()).Count() != 0)
+        if (_presentations.Except(other._presentations, new IdentityEqualityComparer<Presentation>()).Count() != 0
+            || other._presentations.Except(_presentations, new IdentityEqualityComparer<Presentation>()).Count() != 0)
         {
             return true;
         }
