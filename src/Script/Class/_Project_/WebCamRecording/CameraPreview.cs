@@ -102,6 +102,7 @@ public class CameraPreview : MonoBehaviour
             return;
         }
 
+        CloseCameraPreview();
         Material material = new Material(WebCamRawImage.defaultMaterial);
         WebCamRawImage.material = material;
         _WebCamTexture = new WebCamTexture(devices[deviceIndex].name, _WebCamSize.x, _WebCamSize.y, _WebCamFPS);
