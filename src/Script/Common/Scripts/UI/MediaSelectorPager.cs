@@ -147,7 +147,7 @@ public class MediaSelectorPager : MonoBehaviour
     
     public void OnPageToggleChange(int No)
     {
-        if (No != Page && !IsNowUpdate)
+        if (firstPageNumber + No - 1 != Page && !IsNowUpdate)
         {
             Page = firstPageNumber + No - 1;
             OnSelected?.Invoke(Page);
