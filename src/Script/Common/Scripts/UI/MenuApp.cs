@@ -86,7 +86,7 @@ public class ItemElementControl : MonoBehaviour, IPointerEnterHandler, IPointerE
         }
         
         isEnable = _ItemElement.IsEnable;
-        if (_ItemElement.ChildMenu != null && _ItemElement.ChildMenu.Items.Count < 1)
+        if (_ItemElement.ChildMenu != null && (_ItemElement.ChildMenu.Items == null || _ItemElement.ChildMenu.Items.Count < 1))
         {
             isEnable = false;
         }
