@@ -481,7 +481,7 @@ public class PlayModeTest
 
         // 最初の追加
         FileHistoryManager.Init();
-        Assert.AreEqual(20, num);
+        Assert.AreEqual(10, num);
 
         for (int i = 0; i < 100; i++)
         {
