@@ -84,6 +84,8 @@ public static class IconHistoryManager
     public static void Clear()
     {
         deleteAll();
+        recentRecords.Clear();
+        OnHistoryChanged?.Invoke(recentRecords.AsReadOnly());
     }
 
     static void deleteOld(int limit)
