@@ -287,7 +287,7 @@ public class ColorInspectorController : IElementInspector
                     oldElement = e,
                     newElement = new ElementText(content)
                 };
-            });
+            }).ToList();
     }
     
     public override void SetCurrentElements(IEnumerable<Element> elements)
@@ -407,7 +407,10 @@ public class ColorInspectorController : IElementInspector
                     fileChanged |= videoPath != videoPlayer.MediaPath.Path;
                 }
                 
-                SetupVideoPlayer(videoPath);
+                if (fileChanged)
+                {
+                    SetupVideoPlayer(videoPath);
+                }
                 fileNameText.text = fileNameOnly;
 
                 playButton.enabled = exist;
