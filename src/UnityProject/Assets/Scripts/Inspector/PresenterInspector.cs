@@ -31,6 +31,7 @@ public class PresenterInspector : IElementInspector
 
 	public void Commit(IEnumerable<ModifyElement> modifyElements)
 	{
+		modifyElements = modifyElements.ToList();
 		_deliver(modifyElements);
 		_elements = modifyElements.Select( e => e.newElement).ToList();
 	}

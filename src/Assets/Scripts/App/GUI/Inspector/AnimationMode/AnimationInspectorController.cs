@@ -90,6 +90,7 @@ public class AnimationInspectorController : IElementInspector
 
     public void Commit(IEnumerable<ModifyElement> modifyElements)
     {
+        modifyElements = modifyElements.ToList();
         _deliver(modifyElements);
         _elements = modifyElements.Select(e => e.newElement).ToList();
     }

@@ -86,6 +86,7 @@ public class ColorGroupInspectorController : IElementInspector
 
     public void Commit(IEnumerable<ModifyElement> modifyElements)
     {
+        modifyElements = modifyElements.ToList();
         _deliver(modifyElements);
         _elements = modifyElements.Select(e => e.newElement).ToList();
     }

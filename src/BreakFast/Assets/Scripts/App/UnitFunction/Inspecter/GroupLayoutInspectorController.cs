@@ -119,6 +119,7 @@ public class GroupLayoutInspectorController : IElementInspector {
     public void Commit(IEnumerable<ModifyElement> modifyElements) {
         if (_sendEvent == false) { return; }
 
+        modifyElements = modifyElements.ToList();
         _deliver(modifyElements);
 
         _elements = modifyElements.Select(e => e.newElement).ToList();

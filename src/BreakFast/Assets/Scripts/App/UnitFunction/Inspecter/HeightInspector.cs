@@ -40,6 +40,7 @@ public class HeightInspector : IElementInspector {
     // Public
 
     public void Commit(IEnumerable<ModifyElement> modifyElements) {
+        modifyElements = modifyElements.ToList();
         _deliver(modifyElements);
 
         _elements = modifyElements.Select(e => e.newElement).ToList();
