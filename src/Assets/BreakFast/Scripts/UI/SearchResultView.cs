@@ -162,7 +162,7 @@ public class SearchResultView : MonoBehaviour, ICanvasElement
                 case DocumentNode.NodeTarget.Element:
                     // DocumentNodeから対象のElementRefを取得する。
                     // そして、Elementの種類に応じたアイコンを表示する。
-                    var index = node.Target.ElementIndices.SingleOrDefault();
+                    var index = node.Target.ElementIndices.First();
                     switch (index.ElementRef.GetElementType())
                     {
                         case ElementType.Text:
