@@ -1739,15 +1739,15 @@ public class MainController : MonoBehaviour
 
 		BreakFast.ThemeType theme = presentation.Theme;
 
-		string title0 = notebook.Content.title;
-		string title2 = page.Content.title;
+		string notebookTitle = notebook.Content.title;
+		string pageTitle = page.Content.title;
 		ScreenMode screenMode = page.Content.screenMode;
 		int screenWidth = page.Content.screenWidth;
 		var elements = presentation.Elements;
 
 		var assetPath = "";
-		var ss = new BreakFast.JsonSerializer(assetPath, theme, title0, title2, screenMode, screenWidth, elements);
-		string data = ss.Serialize(BreakFast.JsonSerializationOptions.EmbedImage);
+		var serializer = new BreakFast.JsonSerializer(assetPath, theme, notebookTitle, pageTitle, screenMode, screenWidth, elements);
+		string data = serializer.Serialize(BreakFast.JsonSerializationOptions.EmbedImage);
 		return templateText
 			.Replace("{{JSON_DATA}}", data)
 			.Replace("{{TITLE}}", page.Content.title + " | " + notebook.Content.title + " | Breakfast");
