@@ -28,7 +28,7 @@ public static class FileHistoryManager
         LoadFromDatabase();
     }
 
-    // R#2, allow access to read only
+    // allow access to read only
     public static ReadOnlyCollection<Record> RecentRecords => new(_recentRecords);
     
     public static ReadOnlyCollection<Record> GetRecentRecords(
