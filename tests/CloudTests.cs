@@ -489,6 +489,9 @@ public class CloudTests
         Uploaded("old", "Alpha", date: DateTime.Now.AddDays(-1));
         Uploaded("new", "Alpha", "pw");
         Uploaded("beta", "Beta");
+        // A profile document stored before uploads had a password field.
+        Firebase.Firestore.FirebaseFirestore.DefaultInstance.Collection("profiles/" + Uid + "/storage").Document("older")
+            .SetAsync(new Dictionary<string, object> { ["title"] = "Older", ["date"] = Firebase.Firestore.Timestamp.FromDateTime(DateTime.UtcNow) }).Wait();
         SignIn();
 
         var found = Run(() => CloudProfile.GetExistDocumentAsync("Alpha", default));
@@ -497,7 +500,7 @@ public class CloudTests
         Assert.IsFalse(Run(() => CloudProfile.GetExistDocumentAsync("Gamma", default)).is_exists);
 
         var documents = Run(() => CloudProfile.GetDocumentsAsync(default)).ToList();
-        CollectionAssert.AreEquivalent(new[] { "beta Beta False", "new Alpha True", "old Alpha False" }, documents.Select(d => d.id + " " + d.title + " " + d.password));
+        CollectionAssert.AreEquivalent(new[] { "beta Beta False", "new Alpha True", "old Alpha False", "older Older False" }, documents.Select(d => d.id + " " + d.title + " " + d.password));
         Assert.Less((DateTime.UtcNow - documents.Single(d => d.id == "new").date.ToDateTime()).TotalMinutes, 1);
     }
 

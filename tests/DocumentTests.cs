@@ -386,6 +386,26 @@ public class DocumentTests
     }
 
     [Test]
+    public void ClosingAnUnsavedDocumentBehindAnotherWithSaveWritesItAndNotTheOther()
+    {
+        var path = WriteDocument("First.bf");
+        var context = Open(path);
+        AddFolder();
+        Until(() => context.IsEdit, "the edit is not marked");
+        var other = WriteDocument("Second.bf");
+        var before = System.IO.File.ReadAllBytes(other);
+        Open(other);
+        var tab = Main.DocumentController.DocumentComponents.Single(c => c.Context == context);
+
+        tab.transform.Find("_CloseButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Press(Dialog(), 2);
+
+        Assert.AreEqual(other, Main.DocumentController.DocumentComponents.Single().Context.FilePath);
+        CollectionAssert.AreEqual(new[] { "New Folder", "New Folder (1)" }, Read(path).Notebooks.Select(n => n.Content.title));
+        CollectionAssert.AreEqual(before, System.IO.File.ReadAllBytes(other));
+    }
+
+    [Test]
     public void QuittingAsksForEachUnsavedDocument()
     {
         var first = New();
@@ -511,6 +531,24 @@ public class DocumentTests
         Assert.AreEqual(new[] { "New Folder", "Mine" }, NotebookTitles());
         Main.InvokeUndo();
         Assert.AreEqual(new[] { "New Folder", "New Folder (1)" }, NotebookTitles());
+    }
+
+    // The edit of a slide in a folder that is not the selected one, as the program's rename makes it.
+    [Test]
+    public void EditingASlideOfAnotherFolderKeepsBothFolders()
+    {
+        var context = New();
+        AddSlide();
+        AddFolder();
+        Click(Main.NotebookViewRef, 1);
+        var page = Notebook(0).Content.pages[0];
+
+        context.Edit(page, page.Rename("Intro"));
+
+        Assert.AreEqual(new[] { "New Folder", "New Folder (1)" }, NotebookTitles());
+        CollectionAssert.AreEqual(new[] { "Intro", "New Slide (1)" }, Titles(Notebook(0)));
+        CollectionAssert.AreEqual(new[] { "New Slide" }, Titles(Notebook(1)));
+        CollectionAssert.AreEqual(new[] { "New Slide" }, Main.PageViewRef.DataSource.Select(i => i.PageRef.Content.title));
     }
 
     [Test]

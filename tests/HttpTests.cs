@@ -190,6 +190,18 @@ public class HttpTests
         Assert.AreEqual(0, empty.Elements.Length);
     }
 
+    [Test]
+    public void PreviewJsonCarriesTitlesWithQuotes()
+    {
+        Open(WriteDocument("Json.bf", ElementText.Default()));
+        Main.NotebookViewRef.GetItemComponent(0).TextAreaRef.OnTextEditDone.Invoke("Book \"one\"");
+        Main.PageViewRef.GetItemComponent(0).TextAreaRef.OnTextEditDone.Invoke("Say \"hi\"");
+
+        var page = Newtonsoft.Json.Linq.JObject.Parse(Get("/preview/json"));
+
+        Assert.AreEqual(("Book \"one\"", "Say \"hi\""), ((string)page["NotebookTitle"], (string)page["PageTitle"]));
+    }
+
     [Serializable]
     class PageJson
     {
