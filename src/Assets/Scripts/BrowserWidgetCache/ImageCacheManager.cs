@@ -73,7 +73,7 @@ public class ImageCacheManager : MonoBehaviour
         var dt = _dataBase.ExecuteQuery(sql);
         if (dt.Rows.Count != 0)
         {
-            return _SpriteToPng((byte[])dt.Rows[0]["binary"]);
+            return _PngToSprite((byte[])dt.Rows[0]["binary"]);
         }
         else
         {
@@ -110,7 +110,7 @@ public class ImageCacheManager : MonoBehaviour
         return System.BitConverter.ToString(ba).Replace("-", "");
     }
 
-    static Sprite _SpriteToPng(byte[] binary)
+    static Sprite _PngToSprite(byte[] binary)
     {
         int pos = 16;
         int width = 0;

@@ -30,14 +30,14 @@ public static class SearchExtention
   }
   public static string RemoveCarriageReturn(this string s)
   {
-    const char LF_CODE = '\r';
+    const char CR_CODE = '\r';
     var charList = new List<char>();
     charList.AddRange(s.ToCharArray());
 
-    if (!charList.Contains(LF_CODE))
+    if (!charList.Contains(CR_CODE))
       return s;
 
-    charList.RemoveAll(c => c == LF_CODE);
+    charList.RemoveAll(c => c == CR_CODE);
     return new string(charList.ToArray());
   }
   public static bool IsMatchElement(this Regex regex, Element element)

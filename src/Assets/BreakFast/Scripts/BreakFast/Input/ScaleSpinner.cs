@@ -37,20 +37,20 @@ public class ScaleSpinner : StrictInputField<int>
         return text;
     }
 
-    private string trimDegreeChar(string text)
+    private string trimScaleChar(string text)
     {
         return text.EndsWith("%") ? text.TrimEnd('%') : text;
     }
 
     protected override void onBeginEditText()
     {
-        text = trimDegreeChar(text);
+        text = trimScaleChar(text);
     }
     
     protected override string parseToContentText(string text)
     {
         var prevValue = _value;
-        var numberStr = trimDegreeChar(text);
+        var numberStr = trimScaleChar(text);
         try
         {
             this._value = int.Parse(numberStr);

@@ -137,7 +137,7 @@ public class ChartWidgetInspector : WidgetInspectorBase
         List<string> normalizedLines = ChartRow.SplitLines(text).ToList();
 
         var itemCount = 0;
-        var isValid   = false;
+        var hasInvalidLine = false;
         for (int i = 0; i < normalizedLines.Count; i++)
         {
             var normalizedLine = normalizedLines[i];
@@ -167,11 +167,11 @@ public class ChartWidgetInspector : WidgetInspectorBase
             catch (Exception e)
             {
                 Debug.LogWarningFormat("[ParseCsvLine] {0}", e.Message);
-                isValid = true;
+                hasInvalidLine = true;
             }
         }
 
-        var enable = !string.IsNullOrEmpty(text) && isValid;
+        var enable = !string.IsNullOrEmpty(text) && hasInvalidLine;
         tooltipImage.sprite        = enable ? normalTooltipSprite : disableTooltipSprite;
         tooltipImage.raycastTarget = enable;
 
