@@ -1415,7 +1415,7 @@ public class BreakFastEditor : MonoBehaviour
             }
         }
 
-        var tempIndex = _context.Components[index];
+        var componentToSelect = _context.Components[index];
 
         foreach (var remove in grouped.TrueList)
         {
@@ -1468,13 +1468,13 @@ public class BreakFastEditor : MonoBehaviour
 
         _context.Components = result.CleanList;
 
-        if (tempIndex != null && !tempIndex.IsSeparator)
+        if (componentToSelect != null && !componentToSelect.IsSeparator)
         {
-            tempIndex.Selected = true;
+            componentToSelect.Selected = true;
 
-            CoroutineHostRef.StartCoroutine(MakeVisible(tempIndex.rectTransform, 0.15f, 0.3f));
+            CoroutineHostRef.StartCoroutine(MakeVisible(componentToSelect.rectTransform, 0.15f, 0.3f));
             
-            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(tempIndex.gameObject);
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(componentToSelect.gameObject);
         }
     }
 
@@ -1894,11 +1894,11 @@ public class BreakFastEditor : MonoBehaviour
                 }
             }
 
-            int destroyeIndex = 1;
+            int selectIndex = 1;
 
             if (lastSelectedGroupCompornent != null)
             {
-                destroyeIndex = _context.Components.ReferenceIndexOf(
+                selectIndex = _context.Components.ReferenceIndexOf(
                     lastSelectedGroupCompornent.GetElementTransforms().First().GetComponent<ElementCompornent>());
                 foreach (var g in _groupController.GetGroupCompornents().ToList())
                 {
@@ -1906,8 +1906,8 @@ public class BreakFastEditor : MonoBehaviour
                 }
             }
 
-            _context.Components[destroyeIndex].Selected = true;
-            EventSystem.current.SetSelectedGameObject(_context.Components[destroyeIndex].gameObject);
+            _context.Components[selectIndex].Selected = true;
+            EventSystem.current.SetSelectedGameObject(_context.Components[selectIndex].gameObject);
 
             return;
         }
@@ -1925,7 +1925,7 @@ public class BreakFastEditor : MonoBehaviour
         }
 
         var nextIndex = selectedIndex;
-        bool destroyeSelectfailed = false;
+        bool foundNextIndex = false;
 
         for (int i = 0; i < 2; i++)
         {
@@ -1934,12 +1934,12 @@ public class BreakFastEditor : MonoBehaviour
             if (!_context.Components[nextIndex].IsSeparator
                 && nextIndex != selectedIndex)
             {
-                destroyeSelectfailed = true;
+                foundNextIndex = true;
                 break;
             }
         }
 
-        if (destroyeSelectfailed)
+        if (foundNextIndex)
         {
             if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))
             {
@@ -3362,15 +3362,15 @@ public class BreakFastEditor : MonoBehaviour
         _backup = new List<ElementCompornent>(_context.Components);
         _holdingGroup = component;
 
-        var drawer = _holdingGroup.GetComponent<ElementGroupCompornent>();
+        var holdingGroupComponent = _holdingGroup.GetComponent<ElementGroupCompornent>();
 
-        this._groupController.PurgeGroupTransform(drawer);
+        this._groupController.PurgeGroupTransform(holdingGroupComponent);
 
         var canvasRectTransform = this.GetComponentInParent<Canvas>().GetComponent<RectTransform>();
         _holdingGroup.SetParent(canvasRectTransform);
 
         var grouped = Algorithm.CleanDuplicatedToken(_context.Components.Where(
-                      r => drawer.GetElementTransforms().Contains(r.rectTransform) == false).ToList(), (r) => r.IsSeparator);
+                      r => holdingGroupComponent.GetElementTransforms().Contains(r.rectTransform) == false).ToList(), (r) => r.IsSeparator);
 
         foreach (var e in grouped.ErasedTokens)
         {
@@ -3380,12 +3380,12 @@ public class BreakFastEditor : MonoBehaviour
         _holdingsRecyle = grouped.ErasedTokens;
         _context.Components = grouped.CleanList;
 
-        foreach (var selectedComponent in drawer.GetElementTransforms())
+        foreach (var selectedComponent in holdingGroupComponent.GetElementTransforms())
         {
             selectedComponent.GetComponent<ElementCompornent>().Selected = false;
         }
 
-        drawer.Selected = true;
+        holdingGroupComponent.Selected = true;
     }
 
     public void OnEndDrag_Group(PointerEventData data)
@@ -3404,13 +3404,13 @@ public class BreakFastEditor : MonoBehaviour
         var dropToIndex = ((DropToSeparator)SolveDropForGroup()).ToIndex;
         var move = new List<Element>();
         var moveComps = new List<ElementCompornent>();
-        var drawer = _holdingGroup.GetComponent<ElementGroupCompornent>();
+        var holdingGroupComponent = _holdingGroup.GetComponent<ElementGroupCompornent>();
 
         var sep = new ElementSeparator();
         move.Add(sep);
         moveComps.Add(InstantiateSeparator(sep));
 
-        foreach (var childTransform in drawer.GetElementTransforms())
+        foreach (var childTransform in holdingGroupComponent.GetElementTransforms())
         {
             var childCompornent = childTransform.GetComponent<ElementCompornent>();
             var element = childCompornent.ElementRef;
@@ -3424,18 +3424,18 @@ public class BreakFastEditor : MonoBehaviour
             comp.rectTransform.SetParent(ContentRef);
         }
 
-        var currentComponentsAndRect = _context.Components.Select(c => c.ElementRef).ToList();
-        currentComponentsAndRect.InsertRange(dropToIndex, move);
+        var rebuildList = _context.Components.Select(c => c.ElementRef).ToList();
+        rebuildList.InsertRange(dropToIndex, move);
 
         var content = _context.CurrentPresentation.Content;
-        content.Elements = new ReadOnlyCollection<Element>(currentComponentsAndRect);
+        content.Elements = new ReadOnlyCollection<Element>(rebuildList);
 
         _context.Components.InsertRange(dropToIndex, moveComps);
 
         _context.Commit(new Presentation(content));
 
         this._holdingGroup.SetParent(this.ContentRef);
-        this._groupController.MergeGroupTransform(drawer);
+        this._groupController.MergeGroupTransform(holdingGroupComponent);
         this.UpdateGroup();
 
         this.UpdateElementConnection();
@@ -3660,13 +3660,13 @@ public class BreakFastEditor : MonoBehaviour
             child.rectTransform.SetParent(ContentRef);
         }
 
-        var currentComponentsAndRect = _context.Components.Select(c => c.ElementRef).ToList();
+        var rebuildList = _context.Components.Select(c => c.ElementRef).ToList();
 
-        currentComponentsAndRect.InsertRange(dropToIndex, elementHolding);
+        rebuildList.InsertRange(dropToIndex, elementHolding);
 
         var content = _context.CurrentPresentation.Content;
 
-        content.Elements = new ReadOnlyCollection<Element>(currentComponentsAndRect);
+        content.Elements = new ReadOnlyCollection<Element>(rebuildList);
         _context.Components.InsertRange(dropToIndex, elementChildren);
 
         content.Elements = new ReadOnlyCollection<Element>(Algorithm.NormalizeCommonAttributes(content.Elements, false));
@@ -4338,8 +4338,8 @@ public class BreakFastEditor : MonoBehaviour
 
         if (undefinedCharBuffer.Count > 0)
         {
-            string cs = string.Join("", undefinedCharBuffer.ToArray());
-            Debug.LogError("[BreakFastEditor] Undefined String: " + cs);
+            string undefinedChars = string.Join("", undefinedCharBuffer.ToArray());
+            Debug.LogError("[BreakFastEditor] Undefined String: " + undefinedChars);
         }
     }
 
@@ -4352,14 +4352,14 @@ public class BreakFastEditor : MonoBehaviour
 
     public void SetPreviewCursor(int elementIndex)
     {
-        var currentContext = _context.CurrentPresentation;
+        var currentPresentation = _context.CurrentPresentation;
         int count = _context.CurrentPresentation.Elements.Count;
 
         int pageMsgElemCount = 0;
 
         for (var i = 0; i < count; i++)
         {
-            if (currentContext.Elements[i].GetElementType() != ElementType.Separator)
+            if (currentPresentation.Elements[i].GetElementType() != ElementType.Separator)
             {
                 pageMsgElemCount++;
             }
@@ -4367,7 +4367,7 @@ public class BreakFastEditor : MonoBehaviour
             if (i == elementIndex)
             {
                 HttpServer.Instance.BroadcastFocus(pageMsgElemCount);
-                CustomEvent.Editor.SendFocusElement(currentContext.Elements[i]);
+                CustomEvent.Editor.SendFocusElement(currentPresentation.Elements[i]);
             }
         }
     }
