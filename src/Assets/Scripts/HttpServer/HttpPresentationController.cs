@@ -15,27 +15,27 @@ public class HttpPresentationController : HttpBaseController
         {
             throw new Exception("Editor context not found.");
         }
-        var elements = path.Split('/');
-        if (elements.Length < 4)
+        var segments = path.Split('/');
+        if (segments.Length < 4)
         {
             throw new Exception("Invalid path format.");
         }
-        var elementId = int.Parse(elements[3]);
+        var elementId = int.Parse(segments[3]);
         // Find the element by its ID.
         return editorContext.CurrentPresentation.Elements.Where(e => !e.IsSeparator).ElementAt(elementId);
     }
 
     private EditorContext FindEditorContext(string path)
     {
-        var elements = path.Split('/');
-        if (elements.Length < 4)
+        var segments = path.Split('/');
+        if (segments.Length < 4)
         {
             throw new Exception("Invalid path format.");
         }
-        var documentID = elements[0];
-        var notebookTitle = Uri.UnescapeDataString(elements[1]);
-        var pageTitle = Uri.UnescapeDataString(elements[2]);
-        int.Parse(elements[3]);
+        var documentID = segments[0];
+        var notebookTitle = Uri.UnescapeDataString(segments[1]);
+        var pageTitle = Uri.UnescapeDataString(segments[2]);
+        int.Parse(segments[3]);
         var component = MainController
             .DocumentController
             .DocumentComponents
@@ -116,9 +116,9 @@ public class HttpPresentationController : HttpBaseController
                 common.PresenterText = presenterText;
                 var after = targetElement.SetCommonContent(common);
 
-                var tgetIdx = editorContext.CurrentPresentation.Elements.ReferenceIndexOf(targetElement);
+                var targetIndex = editorContext.CurrentPresentation.Elements.ReferenceIndexOf(targetElement);
 
-                editorContext.Edit(tgetIdx, after);
+                editorContext.Edit(targetIndex, after);
 
                 MainController.BreakFastEditorRef.UpdateElementRefs();
                 HttpServerHelper.ResponseString(context, "Element updated successfully.");

@@ -89,7 +89,7 @@ public class HttpPreviewController : HttpBaseController
     {
         var mainController = GameObject.Find("MainController").GetComponent<MainController>();
         var context = mainController.BreakFastEditorRef.CurrentEditorContext;
-        var documentId = mainController.CurrentDocumentContext;
+        var documentContext = mainController.CurrentDocumentContext;
         var notebookName = mainController.NotebookViewRef.SelectedItem?.NotebookRef.Content.title;
         var selectedPageElem = mainController.PageViewRef.SelectedItem?.PageRef;
         if (selectedPageElem != null)

@@ -45,20 +45,20 @@ public class HttpPrintController : HttpBaseController
                 );
                 template_string = template_string.Replace("{{JSON_DATA}}", jsonSerializer.Serialize(JsonSerializationOptions.EmbedImage));
 
-                var o = new Dictionary<string, object>();
+                var printData = new Dictionary<string, object>();
                 switch (context.Request.Url.LocalPath)
                 {
                     case "/print/full/":
-                        o["mode"] = "full";
+                        printData["mode"] = "full";
                         break;
                     case "/print/page/":
-                        o["mode"] = "page";
+                        printData["mode"] = "page";
                         break;
                 }
 
                 var replaced = template_string
                     .Replace("{{TITLE}}", selectedPage.title + " | " + notebook.Content.title + " | Breakfast")
-                    .Replace("{{PRINT_DATA}}", System.Text.Json.JsonSerializer.Serialize(o));
+                    .Replace("{{PRINT_DATA}}", System.Text.Json.JsonSerializer.Serialize(printData));
                 HttpServerHelper.ResponseString(context, replaced);
             }
             else

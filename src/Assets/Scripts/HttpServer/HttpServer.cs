@@ -151,9 +151,9 @@ public class HttpServer : MonoBehaviour
             common.PresenterText = presenterText;
             var after = targetElement.SetCommonContent(common);
 
-            var tgetIdx = currentPresentation.Elements.ReferenceIndexOf(targetElement);
+            var targetIndex = currentPresentation.Elements.ReferenceIndexOf(targetElement);
 
-            editorContext.Edit(tgetIdx, after, true);
+            editorContext.Edit(targetIndex, after, true);
 
             breakFastEditor.UpdateElementRefs();
         }
