@@ -548,7 +548,7 @@ namespace BreakFast.IO
 
         public static void ExportVideo(string srcFileName, string dest)
         {
-            string application = Path.GetDirectoryName(srcFileName);
+            string srcDirectory = Path.GetDirectoryName(srcFileName);
             try
             {
                 // テンポラリーに保存された動画を外にコピーする
@@ -556,7 +556,7 @@ namespace BreakFast.IO
                 if (dest.StartsWith("/"))
                 {
                     // "/"で始まるパスは元ファイルのドライブのルートを付ける
-                    string root = Path.GetPathRoot(application);
+                    string root = Path.GetPathRoot(srcDirectory);
                     dest = root + dest;
                 }
 

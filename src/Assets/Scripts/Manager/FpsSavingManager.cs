@@ -150,9 +150,9 @@ public class FpsSavingManager : MonoBehaviour
         }
     }
 
-    void SetSaving(FpsType isSaving)
+    void SetSaving(FpsType savingType)
     {
-        _savingType = isSaving;
+        _savingType = savingType;
         switch (_savingType)
         {
             case FpsType.Saving:
