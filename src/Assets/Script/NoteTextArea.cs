@@ -98,17 +98,17 @@ public class NoteTextArea : MonoBehaviour
             return;
         }
 
-        var cs = GetComponentInParent<UI.CanvasScaler>();
+        var canvasScaler = GetComponentInParent<UI.CanvasScaler>();
 
-        _HighDPIGUISkin.textField.fontSize = Mathf.RoundToInt(GUISkin.textField.fontSize * cs.scaleFactor);
+        _HighDPIGUISkin.textField.fontSize = Mathf.RoundToInt(GUISkin.textField.fontSize * canvasScaler.scaleFactor);
 
-        var gs = GUI.skin;
+        var cachedSkin = GUI.skin;
         GUI.skin = _HighDPIGUISkin;
 
         // Viewportスクローススタック領域求める
         var vp_rect = Viewport.GetComponent<RectTransform>();
         var viewport = GetWorldRectangle(vp_rect);
-        using (var cs2 = new GUI.ClipScope(viewport))
+        using (new GUI.ClipScope(viewport))
         {
             // RectTransformのサイズから表示領域を求める
             var field_rect = GetWorldRectangle(_rtf);
@@ -209,7 +209,7 @@ public class NoteTextArea : MonoBehaviour
             Input.compositionCursorPos += new Vector2(viewport.x, viewport.y);
         }
 
-        GUI.skin = gs;
+        GUI.skin = cachedSkin;
 
         if (loseFocus)
         {

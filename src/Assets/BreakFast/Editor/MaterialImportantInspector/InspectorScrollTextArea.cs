@@ -290,9 +290,9 @@ public class InspectorScrollTextArea : MonoBehaviour, IPointerClickHandler
         }
 
         // 選択解除（キーによる選択操作）
-        bool flag = (Event.current.isKey || Input.compositionString.Length > 0);
+        bool hasKeyInput = (Event.current.isKey || Input.compositionString.Length > 0);
 
-        bool flag2 = controlId == GUIUtility.keyboardControl;
+        bool hasKeyboardFocus = controlId == GUIUtility.keyboardControl;
 
         if (_setSelectAll)
         {
@@ -322,7 +322,7 @@ public class InspectorScrollTextArea : MonoBehaviour, IPointerClickHandler
             isForceFocused = true;
         }
 
-        if (flag2)
+        if (hasKeyboardFocus)
         {
             Input.imeCompositionMode = IMECompositionMode.On;
             Input.compositionCursorPos += new Vector2(controlRect.x, controlRect.y);
@@ -347,16 +347,16 @@ public class InspectorScrollTextArea : MonoBehaviour, IPointerClickHandler
         bool isCursorMoved = previousCursorIndex != cursorIndex;
 
         // 選択箇所のフォーカス
-        if (flag2 && (isCursorMoved || flag))
+        if (hasKeyboardFocus && (isCursorMoved || hasKeyInput))
         {
             OnGUI_UpdateScroll();
             forceScroll = true;
         }
 
         // フォーカスイベント
-        if (_hasFocus != flag2)
+        if (_hasFocus != hasKeyboardFocus)
         {
-            _hasFocus = flag2;
+            _hasFocus = hasKeyboardFocus;
 
             if (OnFocusChanged != null)
             {
@@ -364,7 +364,7 @@ public class InspectorScrollTextArea : MonoBehaviour, IPointerClickHandler
             }
         }
 
-        if (Event.current.isKey & flag2)
+        if (Event.current.isKey & hasKeyboardFocus)
         {
             // ペースト呼び出し
             if (LegacyKeyboardShortcut.GetKeyCtrl(KeyCode.V))
@@ -387,7 +387,7 @@ public class InspectorScrollTextArea : MonoBehaviour, IPointerClickHandler
             }
         }
 
-        if (flag2)
+        if (hasKeyboardFocus)
         {
             if (LegacyKeyboardShortcut.GetKeyCtrl(KeyCode.C))
             {

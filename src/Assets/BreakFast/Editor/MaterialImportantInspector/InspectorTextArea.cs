@@ -179,9 +179,9 @@ public class InspectorTextArea : MonoBehaviour, IBeginDragHandler, IDragHandler,
                 altTextPrefab = Resources.Load("Inspector/AltText") as GameObject;
             }
 
-            GameObject os = Instantiate(altTextPrefab, obj.transform);
-            alternativeTextArea = os.GetComponent<AlternativeTextArea>();
-            os.SetActive(false);
+            GameObject altTextObject = Instantiate(altTextPrefab, obj.transform);
+            alternativeTextArea = altTextObject.GetComponent<AlternativeTextArea>();
+            altTextObject.SetActive(false);
 
             alternativeTextArea.SetFromGUISkinProperties(GUISkin);
             UpdateBackground();
@@ -329,11 +329,11 @@ public class InspectorTextArea : MonoBehaviour, IBeginDragHandler, IDragHandler,
             Input.compositionCursorPos += new Vector2(_viewportRectWorld.x, _viewportRectWorld.y);
         }
 
-        bool flag2 = controlId == GUIUtility.keyboardControl;
+        bool hasKeyboardFocus = controlId == GUIUtility.keyboardControl;
         // フォーカスイベント
-        if (_hasFocus != flag2)
+        if (_hasFocus != hasKeyboardFocus)
         {
-            _hasFocus = flag2;
+            _hasFocus = hasKeyboardFocus;
 
             if (OnFocusChanged != null)
             {
@@ -341,7 +341,7 @@ public class InspectorTextArea : MonoBehaviour, IBeginDragHandler, IDragHandler,
             }
         }
 
-        if (Event.current.isKey & flag2)
+        if (Event.current.isKey & hasKeyboardFocus)
         {
             // ペースト呼び出し
             if (LegacyKeyboardShortcut.GetKeyCtrl(KeyCode.V))
