@@ -27,11 +27,11 @@ public class NotebookView :
 
     public void RenameTitleAvoidDuplication(ref Notebook notebook)
     {
-        List<string> page_titles = DataSource.Select(item => item.NotebookRef.Content.title).ToList();
+        List<string> titles = DataSource.Select(item => item.NotebookRef.Content.title).ToList();
 
-        if (page_titles.Contains(notebook.Content.title))
+        if (titles.Contains(notebook.Content.title))
         {
-            notebook = notebook.Rename(IO.File.GetNameAvoidDuplicate(page_titles, notebook.Content.title));
+            notebook = notebook.Rename(IO.File.GetNameAvoidDuplicate(titles, notebook.Content.title));
         }
     }
 
@@ -39,12 +39,12 @@ public class NotebookView :
     {
         if (DataSource.Count > 0)
         {
-            var sef_obj = SelectedIndex > -1 ? SelectedIndex : 0;
-            var component = GetItemComponent(sef_obj);
+            var index = SelectedIndex > -1 ? SelectedIndex : 0;
+            var component = GetItemComponent(index);
             if (component != null)
             {
                 UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(component.gameObject);
-                Select(sef_obj);
+                Select(index);
             }
         }
 
