@@ -137,7 +137,7 @@ public class MainController : MonoBehaviour
 		FileBrowserDispatcher.Init();
 		DocumentNode.Init();
 		// Set delegates
-		ThemeInspectorControllerRef.OnSelectedAnimationAction = OnThemeSelected;
+		ThemeInspectorControllerRef.OnSelectedThemeAction = OnThemeSelected;
 		StatisticsInspectorControllerRef.OnSelect.AddListener(SetContextForStatistics);
 		ScreenModeInspectorRef.OnChangeScreenMode += OnScreenModeSelected;
 		// Set layout

@@ -7,13 +7,13 @@ using Action = UnityEngine.Events.UnityAction;
 public class ThemeInspectorController : MonoBehaviour
 {
     public List<Toggle> ThemeToggleRefs;
-    public Action<BreakFast.ThemeType> OnSelectedAnimationAction = am => {};
+    public Action<BreakFast.ThemeType> OnSelectedThemeAction = am => {};
 
     private bool _lockUIEvent = false;
 
     private void Start()
     {
-        Algorithm.BindToggleOnSelected(this.ThemeToggleRefs, OnSelectedAnimation);
+        Algorithm.BindToggleOnSelected(this.ThemeToggleRefs, OnSelectedTheme);
     }
 
     public void SetTheme(BreakFast.ThemeType themeType)
@@ -26,12 +26,12 @@ public class ThemeInspectorController : MonoBehaviour
         this._lockUIEvent = false;
     }
 
-    private void OnSelectedAnimation(Toggle toggle)
+    private void OnSelectedTheme(Toggle toggle)
     {
         if (this._lockUIEvent)
             return;
         
         var idx = this.ThemeToggleRefs.IndexOf(toggle);
-        this.OnSelectedAnimationAction((BreakFast.ThemeType)idx);
+        this.OnSelectedThemeAction((BreakFast.ThemeType)idx);
     }
 }
