@@ -178,7 +178,7 @@ public class ColorInspectorController : IElementInspector
                 var dummyTexture = File.LoadImage(thumbnailBytes);
                 var sprite = dummyTexture.ToSprite(true);
                 
-                IEnumerable<ModifyElement> m = ApplyElementText(_elements, (content) =>
+                IEnumerable<ModifyElement> modifyElements = ApplyElementText(_elements, (content) =>
                 {
                     content.Common.BackgroundImageBytes = thumbnailBytes;
                     content.Common.BackgroundImageSprite = sprite;
@@ -194,7 +194,7 @@ public class ColorInspectorController : IElementInspector
 
                 dummyTexture.Dispose();
                 
-                Commit(m);
+                Commit(modifyElements);
             }
             catch (Exception e)
             {
@@ -305,8 +305,8 @@ public class ColorInspectorController : IElementInspector
                     first.GetElementType() == ElementType.Image;
         if (first.GetElementType() == ElementType.Widget)
         {
-            WidgetType et = (first as ElementWidget).Content.Type;
-            res |= et == WidgetType.Chart || et == WidgetType.Pictogram;
+            WidgetType widgetType = (first as ElementWidget).Content.Type;
+            res |= widgetType == WidgetType.Chart || widgetType == WidgetType.Pictogram;
         }
 
         return res;

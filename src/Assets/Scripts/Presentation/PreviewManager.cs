@@ -29,10 +29,10 @@ public class PreviewManager : MonoBehaviour
     {
         get
         {
-            int B1 = IsShowingPreview ? 1 : 0;
-            int B2 = (MainController.PreviewSize - 1) << 1;
+            int previewBit = IsShowingPreview ? 1 : 0;
+            int sizeBits = (MainController.PreviewSize - 1) << 1;
             
-            return PreviewToggleSprites[(B1 | B2)];
+            return PreviewToggleSprites[(previewBit | sizeBits)];
         }
     }
     

@@ -69,30 +69,30 @@ namespace BreakFast
 
             try
             {
-                var verAA = versionA.Split('.', StringSplitOptions.None);
-                var verArr1 = verAA.Select(str => int.Parse(str)).ToArray();
-                var verBB = versionB.Split('.', StringSplitOptions.None);
-                var verArr2 = verBB.Select(str => int.Parse(str)).ToArray();
+                var partsA = versionA.Split('.', StringSplitOptions.None);
+                var numbersA = partsA.Select(str => int.Parse(str)).ToArray();
+                var partsB = versionB.Split('.', StringSplitOptions.None);
+                var numbersB = partsB.Select(str => int.Parse(str)).ToArray();
 
-                var countMax = Math.Min(verArr1.Length, verArr2.Length);
+                var countMax = Math.Min(numbersA.Length, numbersB.Length);
 
                 for (var i = 0; i < countMax; i++)
                 {
-                    var a = verArr1[i];
-                    var b = verArr2[i];
+                    var a = numbersA[i];
+                    var b = numbersB[i];
                     if (a != b)
                     {
                         return a > b ? 1 : -1;
                     }
                 }
 
-                if (verArr1.Length == verArr2.Length)
+                if (numbersA.Length == numbersB.Length)
                 {
                     return 0;
                 }
                 else
                 {
-                    return verArr1.Length > verArr2.Length ? 1 : -1;
+                    return numbersA.Length > numbersB.Length ? 1 : -1;
                 }
             }
             catch (Exception e)

@@ -40,11 +40,11 @@ public class DropIndicator : MonoBehaviour
         if (dropInfo is BreakFastEditor.DropAndConnect)
         {
             rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, EditorContentRef.rect.width - 100f);
-            var script = dropInfo as BreakFastEditor.DropAndConnect;
-            var fromElementComponent = GetElementComponentFunc.Invoke(script.ToIndex);
-            var bounds = Algorithm.CalculateRelativeRectTransformBoundsWithoutChild(EditorContentRef, fromElementComponent.rectTransform);
+            var dropAndConnect = dropInfo as BreakFastEditor.DropAndConnect;
+            var targetComponent = GetElementComponentFunc.Invoke(dropAndConnect.ToIndex);
+            var bounds = Algorithm.CalculateRelativeRectTransformBoundsWithoutChild(EditorContentRef, targetComponent.rectTransform);
             float offsetPadding = 10f;
-            switch (script.ToLocation)
+            switch (dropAndConnect.ToLocation)
             {
                 case BreakFastEditor.DropAndConnect.Location.Top:
                     {
@@ -61,10 +61,10 @@ public class DropIndicator : MonoBehaviour
         else if (dropInfo is BreakFastEditor.DropToSeparator)
         {
             rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, EditorContentRef.rect.width);
-            var script = dropInfo as BreakFastEditor.DropToSeparator;
-            var fromElementComponent = GetElementComponentFunc.Invoke(script.ToIndex);
-            var y = fromElementComponent.rectTransform.anchoredPosition.y -
-                fromElementComponent.rectTransform.rect.height * 0.5f;
+            var dropToSeparator = dropInfo as BreakFastEditor.DropToSeparator;
+            var targetComponent = GetElementComponentFunc.Invoke(dropToSeparator.ToIndex);
+            var y = targetComponent.rectTransform.anchoredPosition.y -
+                targetComponent.rectTransform.rect.height * 0.5f;
             rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, y);
         }
     }

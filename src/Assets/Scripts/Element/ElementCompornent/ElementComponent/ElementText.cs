@@ -184,8 +184,8 @@ public class ElementTextCompornent : ElementCompornent
             ErrorIconImageRef.gameObject.SetActive(false);
             return;
         }
-        var file = System.IO.File.Exists(_elementTextRef.CommonContent.GetVideoPath());
-        ErrorIconImageRef.gameObject.SetActive(!file);
+        var videoExists = System.IO.File.Exists(_elementTextRef.CommonContent.GetVideoPath());
+        ErrorIconImageRef.gameObject.SetActive(!videoExists);
     }
 
     void SetTextAreaGroupActive(bool active)
