@@ -631,7 +631,7 @@ public class AppDialog
         var go = Resources.Load("Dialogs/UploadDialog") as GameObject;
         var cloudUploadDialogObject = GameObject.Instantiate(go, canvas);
 
-        var cloudLoadDialogManager = cloudUploadDialogObject.GetComponent<CloudUploadDialogManager>();
+        var cloudUploadDialogManager = cloudUploadDialogObject.GetComponent<CloudUploadDialogManager>();
 
         CloudDocumentInfo documentInfo = new CloudDocumentInfo(
             Guid.NewGuid().ToString(),
@@ -643,7 +643,7 @@ public class AppDialog
             string.Empty,
             page.Content.coverImageData);
 
-        cloudLoadDialogManager.SetDocumentInfo(documentInfo, page);
+        cloudUploadDialogManager.SetDocumentInfo(documentInfo, page);
 
         Action closeAction = () =>
         {
@@ -652,7 +652,7 @@ public class AppDialog
             onComplete?.Invoke();
         };
 
-        cloudLoadDialogManager.OnClose += closeAction;
+        cloudUploadDialogManager.OnClose += closeAction;
 
         LayoutRebuilder.ForceRebuildLayoutImmediate(cloudUploadDialogObject.GetComponent<RectTransform>());
         ModalDialogObject = cloudUploadDialogObject;

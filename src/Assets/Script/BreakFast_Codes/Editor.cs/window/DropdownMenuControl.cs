@@ -173,7 +173,7 @@ public class DropdownMenuControl : MonoBehaviour, IPointerEnterHandler, IPointer
     private bool isPointerEnter = false;
     private bool isOpenedByPointerClick = false;
     private bool ignoreMouseOver;
-    private CancellationTokenSource tooltipCancelSource;
+    private CancellationTokenSource openCancelSource;
 
     public virtual void OnButtonClick()
     {
@@ -214,13 +214,13 @@ public class DropdownMenuControl : MonoBehaviour, IPointerEnterHandler, IPointer
 
     private void delayedOpen(float delaySeconds)
     {
-        if (tooltipCancelSource != null)
+        if (openCancelSource != null)
         {
-            tooltipCancelSource.Cancel();
-            tooltipCancelSource = null;
+            openCancelSource.Cancel();
+            openCancelSource = null;
         }
 
-        tooltipCancelSource = new CancellationTokenSource();
+        openCancelSource = new CancellationTokenSource();
 
         UniTask.Run(
             async () =>
@@ -240,10 +240,10 @@ public class DropdownMenuControl : MonoBehaviour, IPointerEnterHandler, IPointer
                     {
                         Vector2 relativePosition = this.gameObject.GetComponent<RectTransform>().position;
                         Open(relativePosition);
-                        tooltipCancelSource = null;
+                        openCancelSource = null;
                     }
                 }
-            }, cancellationToken: tooltipCancelSource.Token).Forget(
+            }, cancellationToken: openCancelSource.Token).Forget(
            e =>
            {
                Debug.LogException(e);
