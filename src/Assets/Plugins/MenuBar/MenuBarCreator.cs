@@ -8,7 +8,6 @@ using System.Linq;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using IO = System.IO;
-using Time = System.DateTimeOffset;
 
 public class MenuBarCreator : MonoBehaviour {
     #region private
@@ -391,7 +390,7 @@ public class MenuBarCreator : MonoBehaviour {
     private async UniTaskVoid CheckForUpdates() {
         try {
             var result = await UpdateNotification.GetUpdateAsync();
-            if (result.IsNewerThanCurrent(Application.version, Time.Now)) {
+            if (result.IsNewerThanCurrent(Application.version, DateTimeOffset.Now)) {
                 result.OpenUrl();
             } else {
                 AppDialog.ShowLatestVersionDialog(Application.version);
