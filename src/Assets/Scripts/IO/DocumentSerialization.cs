@@ -181,7 +181,7 @@ namespace BreakFast
             return new Dictionary<string, object>() {
                 { "elements", presentation.Content.Elements.Select(e => ElementSerialization.PackElementToPlist(e)).ToList() },
                 { "theme", (int)presentation.Content.Theme },
-                { "numbering", (bool)(presentation.Content.Numbering) },
+                { "numbering", presentation.Content.Numbering },
             };
         }
 
@@ -204,7 +204,7 @@ namespace BreakFast
                 { "cover", page.Content.coverImageData },
                 { "guid", page.Content.guid },
                 { "screenmode", (int)page.Content.screenMode },
-                { "screenwidth", (int)page.Content.screenWidth },
+                { "screenwidth", page.Content.screenWidth },
             };
             PackPageUploadHistory(dict, page.Content.guid);
             dict.Add("presentation", PackPresentation(page.Content.EditorContextRef.CurrentPresentation));

@@ -130,15 +130,14 @@ public class BreakFastEditor : MonoBehaviour
 
         foreach (var c in _context.Components)
         {
-            var component = (c as Component)!;
-            var groupCompornent = component.GetComponentInParent<ElementGroupCompornent>();
+            var groupCompornent = c.GetComponentInParent<ElementGroupCompornent>();
             if (groupCompornent != null)
             {
                 groupCompornent.gameObject.SetActive(false);
             }
 
-            component.gameObject.SetActive(false);
-            Destroy(component.gameObject);
+            c.gameObject.SetActive(false);
+            Destroy(c.gameObject);
         }
 
         _context.Components.Clear();
@@ -626,9 +625,8 @@ public class BreakFastEditor : MonoBehaviour
         {
             foreach (var c in _context.Components)
             {
-                var component = (c as Component)!;
-                component.gameObject.SetActive(false);
-                Destroy(component.gameObject);
+                c.gameObject.SetActive(false);
+                Destroy(c.gameObject);
             }
 
             _context.Components.Clear();
@@ -1692,7 +1690,7 @@ public class BreakFastEditor : MonoBehaviour
                 news.Add(new ModifyElement
                 {
                     oldElement = c.ElementRef,
-                    newElement = (c.ElementRef as Element).SetCommonContent(newContent)
+                    newElement = c.ElementRef.SetCommonContent(newContent)
                 });
             }
 
@@ -2307,7 +2305,7 @@ public class BreakFastEditor : MonoBehaviour
 
             var copiedElements = group.Select(e =>
             {
-                var copiedElement = (e.ElementRef as Element).Clone();
+                var copiedElement = e.ElementRef.Clone();
 
                 if (group.Count < 2)
                 {
@@ -3606,7 +3604,7 @@ public class BreakFastEditor : MonoBehaviour
                 var e = _holdings[i].ElementRef;
 
                 var commonContent = commonSetting.GroupValueApplyTo(e.CommonContent);
-                e = (e as Element).SetCommonContent(commonContent);
+                e = e.SetCommonContent(commonContent);
 
                 elementHolding.Add(e);
                 elementChildren.Add(_holdings[i]);

@@ -35,7 +35,7 @@ namespace BreakFast
                 switch(it.GetElementType())
                 {
                     case ElementType.Separator:
-                        this.compressed.Add(new ElementSeparator() as Element);
+                        this.compressed.Add(new ElementSeparator());
                         break;
 
                     case ElementType.Text:
@@ -67,7 +67,7 @@ namespace BreakFast
                 switch (element.GetElementType())
                 {
                     case ElementType.Separator:
-                        this.compressed.Add(new ElementSeparator() as Element);
+                        this.compressed.Add(new ElementSeparator());
                         break;
 
                     case ElementType.Text:
