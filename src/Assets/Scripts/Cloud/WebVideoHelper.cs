@@ -94,13 +94,11 @@ namespace BreakFast
 		{
 			if (url.IsYoutubeUrl())
 			{
-				var response = await GetYoutubeResponse(url);
-				return response;
+				return await GetYoutubeResponse(url);
 			}
 			else if (url.IsVimeoUrl())
 			{
-				var response = await GetVimeoResponse(url);
-				return response;
+				return await GetVimeoResponse(url);
 			}
 			else
 			{

@@ -79,14 +79,12 @@ public class AppDialog
 
 
         AppDialog.LoadingIndicatorObject = dialog;
-        System.Action Close = () =>
+        return () =>
         {
             ModalHelper.Close(index);
             GameObject.Destroy(dialog);
             AppDialog.LoadingIndicatorObject = null;
         };
-
-        return Close;
     }
 
     public static void ShowAboutDialog()

@@ -65,7 +65,7 @@ namespace BreakFast
         {
             // テンプレートから枠だけ作る
             var template = LoadTemplate("template");
-            var rs = template.Replace(NOTEBOOK_TITLE, EscapeJsonString(notebookTitle))
+            return template.Replace(NOTEBOOK_TITLE, EscapeJsonString(notebookTitle))
                 .Replace(PAGE_TITLE, EscapeJsonString(pageTitle))
                 .Replace(THEME_TYPE, ((int)themeType).ToString())
                 .Replace(VERSION_DOCUMENT, BreakFast.IO.Migration.kCurrentVersion)
@@ -74,7 +74,6 @@ namespace BreakFast
                 .Replace(SCREEN_MODE, ((int)screenMode).ToString())
                 .Replace(SCREEN_WIDTH, screenWidth.ToString())
                 .Replace("{{DocumentId}}", documentId);
-            return rs;
         }
 
         static string SerializeElementsToInnerArray(IEnumerable<Element> elements, JsonSerializationOptions options)

@@ -215,8 +215,7 @@ public class ColorInspectorController : IElementInspector
     private LayoutElement CreateBlankHeight()
     {
         var heightLayoutGo = new GameObject("BlankLayout");
-        var heightLayout = heightLayoutGo.AddComponent<LayoutElement>();
-        return heightLayout;
+        return heightLayoutGo.AddComponent<LayoutElement>();
     }
 
     public void SetColorTogglesActive(bool active)

@@ -1007,10 +1007,8 @@ public class BreakFastEditor : MonoBehaviour
                 }
             }
 
-            var pos2 = new Vector2(pos.x, pos.y);
-            _holdingGroup.position = pos2;
-            var scalexy = Vector3.one * scale;
-            _holdingGroup.localScale = Vector3.Lerp(_holdingGroup.localScale, scalexy, 0.6f);
+            _holdingGroup.position = new Vector2(pos.x, pos.y);
+            _holdingGroup.localScale = Vector3.Lerp(_holdingGroup.localScale, Vector3.one * scale, 0.6f);
         }
 
         var totalHeight = 0f;
@@ -1019,10 +1017,8 @@ public class BreakFastEditor : MonoBehaviour
             _holdings[i].NumberText.text = string.Empty;
             var rect = _holdings[i].rectTransform;
             var elementHeight = rect.sizeDelta.y;
-            var pos1 = new Vector2(pos.x, pos.y - totalHeight);
-            rect.position = pos1;
-            var scalexy = Vector3.one * scale;
-            rect.localScale = Vector3.Lerp(rect.localScale, scalexy, 0.6f);
+            rect.position = new Vector2(pos.x, pos.y - totalHeight);
+            rect.localScale = Vector3.Lerp(rect.localScale, Vector3.one * scale, 0.6f);
             totalHeight += elementHeight * (scale * 1.0f);
         }
     }

@@ -206,8 +206,7 @@ namespace BreakFast
                 throw new UnityWebRequestException(www);
             }
 
-            var c = JsonUtility.FromJson<Content>(www.downloadHandler.text);
-            return c;
+            return JsonUtility.FromJson<Content>(www.downloadHandler.text);
         }
     }
 }

@@ -95,8 +95,7 @@ public static class SearchExtention
       case ElementType.Text:
         {
           var textContent = element as ElementText;
-          var textElement = textContent.Content.ContentText.Replace("\n", " ") + " " + textContent.Content.Caption.Replace("\n", " ");
-          return textElement;
+          return textContent.Content.ContentText.Replace("\n", " ") + " " + textContent.Content.Caption.Replace("\n", " ");
         }
       case ElementType.Image:
         {
@@ -106,8 +105,7 @@ public static class SearchExtention
       case ElementType.Widget:
         {
           var widgetContent = element as ElementWidget;
-          var widgetElement = widgetContent.Content.Title.Replace("\n", " ") + " " + widgetContent.Content.Caption.Replace("\n", " ");
-          return widgetElement;
+          return widgetContent.Content.Title.Replace("\n", " ") + " " + widgetContent.Content.Caption.Replace("\n", " ");
         }
       default:
         {

@@ -109,9 +109,7 @@ namespace BreakFast
                 return defaultValue;
             }
 
-            string ret = _languageConfigParser.ReadValue(section.ToString(), key, defaultValue).Trim();
-
-            return ret;
+            return _languageConfigParser.ReadValue(section.ToString(), key, defaultValue).Trim();
         }
     }
 

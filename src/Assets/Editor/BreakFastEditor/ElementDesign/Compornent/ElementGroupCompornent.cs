@@ -425,8 +425,7 @@ public class ElementGroupCompornent : ElementCompornent, ILayoutGroup, ILayoutEl
                 i++;
             }
 
-            var height_ = y + _BottomMargin + _ElementStackController._StackNum * _ElementStackController._Step;
-            _PrefferedHeight = height_;
+            _PrefferedHeight = y + _BottomMargin + _ElementStackController._StackNum * _ElementStackController._Step;
         }
     }
 
