@@ -40,7 +40,7 @@ public class PDFDialogManager : DialogManager
 
     private ToggleManager<int> dpiToggleManager;
     Dictionary<int, Sprite> previewedPages = new Dictionary<int, Sprite>();
-    int dpi = 96;
+    int dpi = PDFLoader.DefaultDpi;
     int[] pageIndices = null;
 
     PDFDocument document;

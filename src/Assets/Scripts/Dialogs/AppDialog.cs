@@ -456,7 +456,7 @@ public class AppDialog
     {
         var canvas = GameObject.Find("EditorCanvas").transform;
 
-        int index = ModalHelper.Open(canvas, null, new Color(0, 0, 0, 0.2f), null);
+        int index = ModalHelper.Open(canvas, null, modalBackgroundColor, null);
         var settingDialog = Resources.Load("Dialogs/SettingDialog") as GameObject;
         var settingDialogObject = GameObject.Instantiate(settingDialog, canvas);
 
@@ -698,7 +698,7 @@ public class AppDialog
         UIWidgets.ModalHelper.Open(
             canvas,
             null,
-            new Color(0, 0, 0, 0.2f),
+            modalBackgroundColor,
             null);
         var error = Resources.Load("Dialogs/RuntimeErrorDialog") as GameObject;
         var errorDialog = GameObject.Instantiate(error, canvas);

@@ -22,9 +22,9 @@ public class PreviewAspectSwitcher : DropdownMenuControl
     private void Start()
     {
         _Aspect43 = new MenuElement("4 : 3", Aspect43Sprite, 
-            () => { SetPreviewSize.Invoke(PreviewManager.AspectRatio.Screen43); }, MainController.PreviewSize == 1);
+            () => { SetPreviewSize.Invoke(PreviewManager.AspectRatio.Screen43); }, MainController.PreviewSize == (int)PreviewManager.AspectRatio.Screen43);
         _Aspect169 = new MenuElement("16 : 9", Aspect169Sprite, 
-            () => { SetPreviewSize.Invoke(PreviewManager.AspectRatio.Screen169); }, MainController.PreviewSize == 2);
+            () => { SetPreviewSize.Invoke(PreviewManager.AspectRatio.Screen169); }, MainController.PreviewSize == (int)PreviewManager.AspectRatio.Screen169);
         
         items.Add(_Aspect169);
         items.Add(_Aspect43);
@@ -70,8 +70,8 @@ public class PreviewAspectSwitcher : DropdownMenuControl
 
     public override void Open(Vector2 position)
     {
-        _Aspect43.IsOn = MainController.PreviewSize == 1;
-        _Aspect169.IsOn = MainController.PreviewSize == 2;
+        _Aspect43.IsOn = MainController.PreviewSize == (int)PreviewManager.AspectRatio.Screen43;
+        _Aspect169.IsOn = MainController.PreviewSize == (int)PreviewManager.AspectRatio.Screen169;
         
         var canvasTransfrom = canvas.transform;
         var holder = Instantiate(itemHolderPrefab, canvas.transform);

@@ -81,7 +81,7 @@ namespace BreakFast
             var toolTipSetting = SettingsManager.Instance.GetSetting(
                 SettingEnum.SectionType.General,
                 SettingEnum.KeyType.Tooltip,
-                "0"
+                SettngsConstants.Active
             );
             switch (toolTipSetting)
             {
@@ -99,7 +99,7 @@ namespace BreakFast
             var updateSetting = SettingsManager.Instance.GetSetting(
                 SettingEnum.SectionType.General,
                 SettingEnum.KeyType.Update,
-                "0"
+                SettngsConstants.Active
             );
             switch (updateSetting)
             {
@@ -117,7 +117,7 @@ namespace BreakFast
             var energySetting = SettingsManager.Instance.GetSetting(
                 SettingEnum.SectionType.Advanced,
                 SettingEnum.KeyType.PowerSaving,
-                "0"
+                SettngsConstants.Auto
             );
             switch (energySetting)
             {
@@ -135,7 +135,7 @@ namespace BreakFast
             LangageSelect.value = int.Parse(SettingsManager.Instance.GetSetting(
                 SettingEnum.SectionType.General,
                 SettingEnum.KeyType.Language,
-                "0"
+                SettngsConstants.LanguageAuto
             ));
 
         }

@@ -190,7 +190,7 @@ public class HomeScreen : MonoBehaviour
         DocumentNode.OnFocus += HideScreen;
 
         createNewDocument.OnClickDocument += (path,_) => onClickNewButton();
-        onHistoryChanged(FileHistoryManager.GetRecentRecords(20));
+        onHistoryChanged(FileHistoryManager.GetRecentRecords(FileHistoryManager.MaxHistoryCount));
         FileHistoryManager.OnHistoryChanged += onHistoryChanged;
     }
 
