@@ -55,13 +55,13 @@ namespace BreakFast
 
             var imageBytes = ExtractImageBytes(ref element);
 
-            var extension = IO.File.GetImageFormat(imageBytes);
+            var imageFormat = IO.File.GetImageFormat(imageBytes);
             var ext = string.Empty;
-            if (extension == IO.File.ImageFormat.PNG)
+            if (imageFormat == IO.File.ImageFormat.PNG)
             {
                 ext = "png";
             }
-            else if (extension == IO.File.ImageFormat.JPG)
+            else if (imageFormat == IO.File.ImageFormat.JPG)
             {
                 ext = "jpg";
             }
@@ -70,7 +70,7 @@ namespace BreakFast
                 throw new Exception("[InspectorUtility] Not support image data format.");
             }
 
-            var badFileName = string.Format("{0}.{1}", ReplaceToValidFileName(fileName), ext);
+            var defaultFileName = string.Format("{0}.{1}", ReplaceToValidFileName(fileName), ext);
             var extensions = new string[] { ext };
             System.Action<bool, string> pathCallback = delegate (bool canceled, string path)
             {
@@ -91,7 +91,7 @@ namespace BreakFast
                 }
             };
 
-            FileBrowser.SaveFilePanel("Save Image", null, badFileName, extensions, null, pathCallback);
+            FileBrowser.SaveFilePanel("Save Image", null, defaultFileName, extensions, null, pathCallback);
         }
     }
 }

@@ -92,12 +92,12 @@ public class ImageInspectorController : IElementInspector
 
     void CommitTextInvokeIfNeeded()
     {
-        if (!(_elements.FirstOrDefault() is ElementImage command))
+        if (!(_elements.FirstOrDefault() is ElementImage firstImage))
         {
             return;
         }
 
-        if (captionTextArea.text != command.Content.Caption)
+        if (captionTextArea.text != firstImage.Content.Caption)
         {
             var modifications =Apply(_elements, c =>
             {
@@ -247,8 +247,8 @@ public class ImageInspectorController : IElementInspector
             return;
         }
         
-        var command = element as ElementImage;
-        captionTextArea.text = command.Content.Caption;
+        var firstImage = element as ElementImage;
+        captionTextArea.text = firstImage.Content.Caption;
 
         foreach (var c in _elements)
         {
@@ -259,24 +259,24 @@ public class ImageInspectorController : IElementInspector
                 return;
             }
 
-            if ((c as ElementImage).Content.Type != command.Content.Type)
+            if ((c as ElementImage).Content.Type != firstImage.Content.Type)
             {
                 gameObject.SetActive(false);
                 return;
             }
         }
 
-        heightToggleManager.Select(command.Content.Height);
-        clipModeToggleManager.Select(command.Content.Clip);
+        heightToggleManager.Select(firstImage.Content.Height);
+        clipModeToggleManager.Select(firstImage.Content.Clip);
         
-        if (command.Content.Clip == ClipMode.Fill || 
-            command.Content.Clip == ClipMode.Circle ||
-            command.Content.Clip == ClipMode.Square)
+        if (firstImage.Content.Clip == ClipMode.Fill || 
+            firstImage.Content.Clip == ClipMode.Circle ||
+            firstImage.Content.Clip == ClipMode.Square)
         {
-            alignmentToggleManager.Select(command.Content.CropPosition);
+            alignmentToggleManager.Select(firstImage.Content.CropPosition);
             alignmentGroup.alpha = 1;
             alignmentGroup.interactable = true;
-            alignmentImage.sprite = GetAlignmentSprites(command.Content.CropPosition);
+            alignmentImage.sprite = GetAlignmentSprites(firstImage.Content.CropPosition);
         }
         else
         {
@@ -291,9 +291,9 @@ public class ImageInspectorController : IElementInspector
             inspector.UpdateUI();
         }
         
-        linkToURLTranform.gameObject.SetActive(command.Content.Type == ImageType.SingleImage);
-        linkToURLToggle.SetIsOnWithoutNotify(command.Content.LinkToURL);
-        linkToURLTextArea.text = command.Content.LinkedURL;
+        linkToURLTranform.gameObject.SetActive(firstImage.Content.Type == ImageType.SingleImage);
+        linkToURLToggle.SetIsOnWithoutNotify(firstImage.Content.LinkToURL);
+        linkToURLTextArea.text = firstImage.Content.LinkedURL;
         
         gameObject.SetActive(true);
     }

@@ -32,10 +32,10 @@ public class DiceWidgetInspector : WidgetInspectorBase {
         var invokeCommit = false;
 
         if (focus == false) {
-            var wiT = elements.FirstOrDefault() as ElementWidget;
-            if (wiT == null) { return; }
+            var widget = elements.FirstOrDefault() as ElementWidget;
+            if (widget == null) { return; }
 
-            invokeCommit |= diceMemberTextArea.text != wiT.Content.Dice.Members;
+            invokeCommit |= diceMemberTextArea.text != widget.Content.Dice.Members;
 
             if (invokeCommit) {
                 var resultElements = WidgetInspectorController.Apply(elements, content => {
