@@ -555,13 +555,13 @@ public class PlayModeTest
         for (int i = 0; i < 100; i++)
         {
             var guid = ImageCacheManager.CreateGuid();
-            var shareId = "https://bf-cloud-dev.example/" + Arbitrary.Text(10, 15) + "/" + Arbitrary.Text(10, 20);
+            var url = "https://bf-cloud-dev.example/" + Arbitrary.Text(10, 15) + "/" + Arbitrary.Text(10, 20);
             var updated = DateTime.Now;
             var modified = updated.AddSeconds(i).ToString("yyyy/MM/dd HH:mm:ss");
-            var metaId = Arbitrary.Text(10, 15);
-            var memptyFlg = Arbitrary.Boolean();
+            var name = Arbitrary.Text(10, 15);
+            var isImageCompressed = Arbitrary.Boolean();
 
-            var newRecord = new CloudHistoryManager.Record(guid, modified, metaId, shareId, memptyFlg);
+            var newRecord = new CloudHistoryManager.Record(guid, modified, name, url, isImageCompressed);
             records.Add(newRecord);
             CloudHistoryManager.AddRecord(newRecord);
         }

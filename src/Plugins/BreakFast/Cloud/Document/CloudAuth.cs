@@ -64,9 +64,9 @@ namespace BreakFast.Cloud
 			}
 		}
 
-		public async static UniTask<FirebaseUser> SignIn(string userId, string password)
+		public async static UniTask<FirebaseUser> SignIn(string email, string password)
 		{
-			var user = await FirebaseAuth.DefaultInstance.SignInWithEmailAndPasswordAsync(userId, password);
+			var user = await FirebaseAuth.DefaultInstance.SignInWithEmailAndPasswordAsync(email, password);
 			return user;
 		}
 	}

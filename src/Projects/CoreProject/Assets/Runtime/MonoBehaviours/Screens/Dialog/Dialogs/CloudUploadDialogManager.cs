@@ -152,10 +152,10 @@ namespace BreakFast.Cloud
 
                 videoFiles = GetVideoFileInfos(presentation.Elements);
 
-                var videos = videoFiles.Select(v => v.Length).Sum();
+                var videosLength = videoFiles.Select(v => v.Length).Sum();
 
-                rawDocumentLength = rawJsonFile.Length + videos;
-                compressedDocumentLength = compressedJsonFile.Length + videos;
+                rawDocumentLength = rawJsonFile.Length + videosLength;
+                compressedDocumentLength = compressedJsonFile.Length + videosLength;
 
                 Debug.Log($"[UploadDialogManager] Raw: {rawDocumentLength} bytes, Compressed: {compressedDocumentLength} bytes");
 
@@ -319,9 +319,9 @@ namespace BreakFast.Cloud
                 progressValue = 0;
                 SetProgressValue(progressValue);
 
-                var rawDocumentSize = (toggleCompress.isOn ? compressedDocumentLength : rawDocumentLength);
+                var documentSize = (toggleCompress.isOn ? compressedDocumentLength : rawDocumentLength);
 
-                if (!CloudProfile.CheckUploadability(account, rawDocumentSize))
+                if (!CloudProfile.CheckUploadability(account, documentSize))
                 {
                     throw new CloudLimitStorageException();
                 }
