@@ -80,19 +80,19 @@ namespace BreakFast
                 var elements = line.Trim().Split(' ');
                 if (elements.Length == 2)
                 {
-                    var bstring = elements[1];
+                    var codepointHex = elements[1];
                     try
                     {
-                        var utf8HexValue = CharConvert.Hex2BytesCharArrayToNumeric(bstring.Trim().ToArray());
-                        if (texts.Contains(utf8HexValue) == false)
+                        var icon = CharConvert.Hex2BytesCharArrayToNumeric(codepointHex.Trim().ToArray());
+                        if (texts.Contains(icon) == false)
                         {
-                            texts.Add(utf8HexValue);
+                            texts.Add(icon);
                         }
                     }
                     catch (Exception ex)
                     {
                         Debug.LogException(ex);
-                        Debug.LogError("Invalid Unicode: " + bstring);
+                        Debug.LogError("Invalid Unicode: " + codepointHex);
                     }
                 }
             }

@@ -126,11 +126,11 @@ public class FontStyleDropdownList : DropdownList<ElementFontType>
             return;
         }
 
-        var ae = Enum.GetValues(typeof(ElementFontType));
+        var fontTypes = Enum.GetValues(typeof(ElementFontType));
         List<(string label, ElementFontType type)> list = new List<(string label, ElementFontType type)>();
 
         ThemeBook themeBook = BreakFast.Theme.GetTheme(ThemeType);
-        foreach (ElementFontType fontType in ae)
+        foreach (ElementFontType fontType in fontTypes)
         {
             if (fontType == ElementFontType.Auto)
             {

@@ -48,9 +48,9 @@ public class PageDragSupport : ListViewCustomDragSupport<PageView, PageCompornen
 
         {
             var pages = dc.SelectedNotebook.Content.pages;
-            var pages2 = dc.PageItemsObservable.Select((item) => item.PageRef);
+            var listedPages = dc.PageItemsObservable.Select((item) => item.PageRef);
 
-            if (!pages.SequenceEqual(pages2))
+            if (!pages.SequenceEqual(listedPages))
             {
                 dc.PullPageItemsObservable();
             }

@@ -28,9 +28,9 @@ public class HttpLaunchController : HttpBaseController
                     if (pair.Key == "json")
                     {
                         var result = JsonUtility.FromJson<Path>(Uri.UnescapeDataString(pair.Value));
-                        var formats = result.path.Where(f => f.EndsWith(".bf")).ToList();
+                        var documentPaths = result.path.Where(f => f.EndsWith(".bf")).ToList();
                         
-                        MainController.OpenFrom(formats, false);
+                        MainController.OpenFrom(documentPaths, false);
                     }
 
                 }

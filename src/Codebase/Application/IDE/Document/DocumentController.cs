@@ -70,9 +70,9 @@ public class DocumentController : MonoBehaviour
     private void Start()
     {
         //当初は非選択状態にする
-        FocusHistoryManager direct = this._DocDefault.GetComponent<FocusHistoryManager>();
+        FocusHistoryManager defaultFocusHistory = this._DocDefault.GetComponent<FocusHistoryManager>();
         MainController mainController = GameObject.Find("MainController").GetComponent<MainController>();
-        direct.mainControllerRef = mainController;
+        defaultFocusHistory.mainControllerRef = mainController;
         this.mainControllerRef = mainController;
 
         _DocDefault.SetActive(false);
