@@ -5,7 +5,6 @@ using UnityEngine;
 using Chart = BreakFast.ChartJS;
 using ChartData = BreakFast.ChartJS.ChartData;
 using DataSet = BreakFast.ChartJS.DataSet;
-using EChartData = BreakFast.ElementWidget.ContentTypeChart;
 
 namespace BreakFast
 {
@@ -280,9 +279,9 @@ namespace BreakFast
                 Chart = new ContentTypeChart
                 {
                     DataSource = "Breakfast,300\nLunch,200\nDinner,100",
-                    Type = EChartData.ChartType.Pie,
-                    UsageGuideType = EChartData.ChartUsageGuideType.None,
-                    UnitType = EChartData.ChartUnitType.None,
+                    Type = ContentTypeChart.ChartType.Pie,
+                    UsageGuideType = ContentTypeChart.ChartUsageGuideType.None,
+                    UnitType = ContentTypeChart.ChartUnitType.None,
                     Unit = string.Empty,
                     DecimalPlaces = 0,
                     SeparateDigit = false,
