@@ -1853,9 +1853,7 @@ public class MainController : MonoBehaviour
 		}
 		try
 		{
-			var contentTask=UpdateNotification.GetUpdateAsync(cancellationToken);
-			var contents = await contentTask;
-			var updateContent = contents;
+			var updateContent = await UpdateNotification.GetUpdateAsync(cancellationToken);
 			if (updateContent.IsNewerThanCurrent(Application.version, DateTimeOffset.UtcNow))
 			{
 				if (UpdateNotification.CheckForSkipHistory(updateContent.Version))

@@ -416,8 +416,7 @@ public class PlayModeTest
 
             for (int i = 0; i < list.Count; ++i)
             {
-                var id = i;
-                Assert.AreEqual(list.ReferenceIndexOf(list[i]), id);
+                Assert.AreEqual(list.ReferenceIndexOf(list[i]), i);
             }
 
             Assert.AreEqual(list.ReferenceIndexOf(new EqualOverrideClass() { Value = Arbitrary.Text(0, 10) }), -1);

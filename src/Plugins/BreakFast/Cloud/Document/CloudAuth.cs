@@ -66,8 +66,7 @@ namespace BreakFast.Cloud
 
 		public async static UniTask<FirebaseUser> SignIn(string email, string password)
 		{
-			var user = await FirebaseAuth.DefaultInstance.SignInWithEmailAndPasswordAsync(email, password);
-			return user;
+			return await FirebaseAuth.DefaultInstance.SignInWithEmailAndPasswordAsync(email, password);
 		}
 	}
 }

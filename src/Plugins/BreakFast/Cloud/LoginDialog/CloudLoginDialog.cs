@@ -138,8 +138,7 @@ namespace BreakFast.Cloud
 
             try
             {
-                var user = await CloudAuth.SignIn(email, password);
-                loginUser = user;
+                loginUser = await CloudAuth.SignIn(email, password);
                 Debug.LogFormat("User signed in successfully: {0} ({1})",
                     loginUser.DisplayName, loginUser.UserId);
 

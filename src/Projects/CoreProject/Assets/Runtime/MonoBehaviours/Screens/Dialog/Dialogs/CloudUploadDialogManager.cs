@@ -673,8 +673,7 @@ namespace BreakFast.Cloud
 
         private async UniTask GetAccountAsync()
         {
-            var account = await CloudProfile.GetAccountInfoAsync(this.GetCancellationTokenOnDestroy()).Timeout(TimeSpan.FromSeconds(10));
-            this.account = account;
+            account = await CloudProfile.GetAccountInfoAsync(this.GetCancellationTokenOnDestroy()).Timeout(TimeSpan.FromSeconds(10));
         }
 
         private async void Start()
