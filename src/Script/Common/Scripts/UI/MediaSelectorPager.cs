@@ -87,8 +87,8 @@ public class MediaSelectorPager : MonoBehaviour
     private void _UpdateUi()
     {
         IsNowUpdate = true;
-        SetPagerButtonActive(ref BackButton,  Page != 1);
-        SetPagerButtonActive(ref FirstButton, Page != 1);
+        SetPagerButtonActive(ref BackButton,  Page != MIN_PAGE_COUNT);
+        SetPagerButtonActive(ref FirstButton, Page != MIN_PAGE_COUNT);
         SetPagerButtonActive(ref NextButton,  Page != maxPageCount);
         SetPagerButtonActive(ref LastButton,  Page != maxPageCount);
 
@@ -98,7 +98,7 @@ public class MediaSelectorPager : MonoBehaviour
             if (Page > lastPageNumber)
             {
                 lastPageNumber  = Page;
-                firstPageNumber = Math.Max(lastPageNumber - (display_pager_count-1), 1);
+                firstPageNumber = Math.Max(lastPageNumber - (display_pager_count-1), MIN_PAGE_COUNT);
             }
             else if (Page < firstPageNumber)
             {

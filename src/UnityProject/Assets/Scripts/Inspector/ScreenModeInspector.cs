@@ -13,8 +13,8 @@ public class ScreenModeInspector : MonoBehaviour
         static readonly (ScreenMode type, int width)[] modes = {
             (ScreenMode.MaxWidth, 800),
             (ScreenMode.MaxWidth, 1280),
-            (ScreenMode.Auto, 800),
-            (ScreenMode.Full, 800)
+            (ScreenMode.Auto, DEFAULT_SCREEN_WIDTH),
+            (ScreenMode.Full, DEFAULT_SCREEN_WIDTH)
         };
 
         public event Action<(ScreenMode type, int width)> OnChangeScreenMode;
