@@ -714,6 +714,14 @@ public class MediaTests
                 Assert.AreEqual(server.Files["/img/19.png"], result.ImageByte);
                 Assert.AreEqual((2, 3), (result.LatestPage, result.LatestTab));
                 Assert.AreEqual((2, 3), (AppDialog.MediaSelectorPage, AppDialog.MediaSelectorTab), "the picker opens where it was left");
+
+                Until(() => picker == null, "the picker is still open");
+                AppDialog.MediaSelectorPage = 1;
+                var soundTask = AppDialog.ShowMediaSelectorDialogAsync(MediaSelectorDialog.MediaType.Sound);
+                picker = Picker();
+                Until(() => Items(picker).Count(i => Field<Image>(i, "Image").sprite != null) == 16, "the sound picker does not show the web list");
+                Field<Button>(picker, "CloseButton").onClick.Invoke();
+                Assert.IsFalse(Wait(soundTask).IsSelected);
             }
             finally
             {

@@ -27,7 +27,7 @@ namespace BreakFast
         
         readonly string[] _languageKeyName = new[] { "TitleCover", "TitleImage", "TitleVideo", "TitleSound" };
         readonly string[] _PresetPath = new[] { "Preset/preset_image.json", "Preset/preset_image.json", "Preset/preset_video.json", "Preset/preset_sound.json" };
-        readonly string[] _WebPath = new[] {  "https://assets.example/breakfast/editor_assets/MediaSelector.json", "https://assets.example/breakfast/editor_assets/MediaSelector.json", "https://assets.example/breakfast/editor_assets/MediaSelector.json" };
+        readonly string[] _WebPath = new[] {  "https://assets.example/breakfast/editor_assets/MediaSelector.json", "https://assets.example/breakfast/editor_assets/MediaSelector.json", "https://assets.example/breakfast/editor_assets/MediaSelector.json", "https://assets.example/breakfast/editor_assets/MediaSelector.json" };
         
         [Header("Colors")]
         [SerializeField] Color activeToggleColor = Color.white;
