@@ -204,7 +204,7 @@ public class NoteTextArea : MonoBehaviour
         }
 
         // foucusしている場合は、IMEの入力補助ウインドウがViewport外に表示できないためViewportからの相対座標として移動させる
-        if (_isFocusText)
+        if (_isFocusText && Event.current.type == EventType.Repaint)
         {
             Input.compositionCursorPos += new Vector2(viewport.x, viewport.y);
         }

@@ -294,7 +294,9 @@ public class InspectorTextField : MonoBehaviour, IBeginDragHandler, IDragHandler
             }
 
             Input.imeCompositionMode = this.imeCompositionMode;
-            Input.compositionCursorPos += new Vector2(controllWorldRect.x, controllWorldRect.y);
+            if (Event.current.type == EventType.Repaint) {
+                Input.compositionCursorPos += new Vector2(controllWorldRect.x, controllWorldRect.y);
+            }
         }
 
         // for key event

@@ -325,7 +325,10 @@ public class InspectorScrollTextArea : MonoBehaviour, IPointerClickHandler
         if (hasKeyboardFocus)
         {
             Input.imeCompositionMode = IMECompositionMode.On;
-            Input.compositionCursorPos += new Vector2(controlRect.x, controlRect.y);
+            if (Event.current.type == EventType.Repaint)
+            {
+                Input.compositionCursorPos += new Vector2(controlRect.x, controlRect.y);
+            }
 
             var currentKeyControl = GUIUtility.keyboardControl;
             TextEditor obj = (GUIUtility.GetStateObject(typeof(TextEditor), currentKeyControl) as TextEditor);

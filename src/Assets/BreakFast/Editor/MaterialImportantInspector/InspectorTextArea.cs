@@ -326,7 +326,10 @@ public class InspectorTextArea : MonoBehaviour, IBeginDragHandler, IDragHandler,
         if (controlId == GUIUtility.keyboardControl)
         {
             Input.imeCompositionMode = IMECompositionMode.On;
-            Input.compositionCursorPos += new Vector2(_viewportRectWorld.x, _viewportRectWorld.y);
+            if (Event.current.type == EventType.Repaint)
+            {
+                Input.compositionCursorPos += new Vector2(_viewportRectWorld.x, _viewportRectWorld.y);
+            }
         }
 
         bool hasKeyboardFocus = controlId == GUIUtility.keyboardControl;

@@ -197,7 +197,10 @@ public class IMGUITextArea : MonoBehaviour
         {
             // IMEの入力補助ウインドウはビューポートからの相対座標
             Input.imeCompositionMode = IMECompositionMode.On;
-            Input.compositionCursorPos += new Vector2(viewportRect.x, viewportRect.y);
+            if (Event.current.type == EventType.Repaint)
+            {
+                Input.compositionCursorPos += new Vector2(viewportRect.x, viewportRect.y);
+            }
         }
 
         // フォーカスイベント
